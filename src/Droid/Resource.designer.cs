@@ -1,0 +1,15 @@
+#pragma warning disable 1591
+
+namespace CalvaLio.Droid {
+	
+	
+	/// <summary>
+	///  A helper class which generates reference values to a resource
+	/// </summary>
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
+	public partial class Resource {
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
