@@ -2,9 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using CalvaLio.Pages.WelcomePages;
-using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
-using Microsoft.AppCenter;
 using CalvaLio.Pages.DashboardPages;
 
 [assembly: XamlCompilation(XamlCompilationOptions.Compile)]

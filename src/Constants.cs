@@ -22,9 +22,9 @@ namespace CalvaLio
         public const string Platform = "Android";
         /// <summary>
         /// Base address for service calls. Request paths are appended to it, and they sit under the
-        /// "/v1" segment.
+        /// "/v1" segment. The environment variable CALVALIO_SERVER_ROOT overrides it.
         /// </summary>
-        public const string ServerRoot = "https://api.rewards-service.example/v1"; // LIVE
+        public static readonly string ServerRoot = System.Environment.GetEnvironmentVariable("CALVALIO_SERVER_ROOT") ?? "https://api.rewards-service.example/v1"; // LIVE
         /// <summary>
         /// Must match the product id registered with the store for in-app billing, or the purchase
         /// lookup finds no product.

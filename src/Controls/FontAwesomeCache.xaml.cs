@@ -3,6 +3,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CalvaLio.Controls
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FontAwesomeCache : ContentView
     {
         public FontAwesomeCache()

@@ -29,7 +29,7 @@ namespace CalvaLio.Services
 
 					HttpContent httpContent = new StringContent(content, Encoding.UTF8, "application/json");
 
-					HttpResponseMessage httpResponse = await client.PostAsync(new Uri("https://prod.backend.example/v1/signup"), httpContent);
+					HttpResponseMessage httpResponse = await client.PostAsync(new Uri($"{Constants.ServerRoot}/signup"), httpContent);
 
 					// Reading .Result blocks on the body, but the status has already arrived; a
 					// non-JSON body or a missing "code" throws and is swallowed below, leaving
@@ -72,7 +72,7 @@ namespace CalvaLio.Services
 							EmailOrUsername = emailOrUsername,
 							Password = password
 						};
-						urlString = "https://prod.backend.example/v1/login";
+						urlString = $"{Constants.ServerRoot}/login";
 					}
 					else
                     {
@@ -81,7 +81,7 @@ namespace CalvaLio.Services
 							Username = emailOrUsername,
 							Password = password
 						};
-						urlString = "https://prod.backend.example/v1/login?isSubuser=true";
+						urlString = $"{Constants.ServerRoot}/login?isSubuser=true";
 					}
 
 					HttpContent httpContent = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json");
@@ -133,7 +133,7 @@ namespace CalvaLio.Services
 
 					HttpContent httpContent = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json");
 
-					HttpResponseMessage httpResponse = await client.PostAsync(new Uri("https://prod.backend.example/v1/password/update"), httpContent);
+					HttpResponseMessage httpResponse = await client.PostAsync(new Uri($"{Constants.ServerRoot}/password/update"), httpContent);
 
 					dynamic httpResult = JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
 
@@ -163,7 +163,7 @@ namespace CalvaLio.Services
 
 					HttpContent httpContent = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json");
 
-					HttpResponseMessage httpResponse = await client.PostAsync(new Uri("https://prod.backend.example/v1/password/recover"), httpContent);
+					HttpResponseMessage httpResponse = await client.PostAsync(new Uri($"{Constants.ServerRoot}/password/recover"), httpContent);
 
 					dynamic httpResult = JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
 
@@ -188,7 +188,7 @@ namespace CalvaLio.Services
 				// here and in DeleteAccount.
 				using (AuthorizedHttpClient client = new AuthorizedHttpClient())
 				{
-					HttpResponseMessage httpResponse = await client.GetAsync(new Uri("https://prod.backend.example/v1/password/emailCode"));
+					HttpResponseMessage httpResponse = await client.GetAsync(new Uri($"{Constants.ServerRoot}/password/emailCode"));
 
 					dynamic json = JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
 					response.Code = json.code;
@@ -221,7 +221,7 @@ namespace CalvaLio.Services
 
 					HttpContent httpContent = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json");
 
-					HttpResponseMessage httpResponse = await client.PostAsync(new Uri("https://prod.backend.example/v1/password/reset"), httpContent);
+					HttpResponseMessage httpResponse = await client.PostAsync(new Uri($"{Constants.ServerRoot}/password/reset"), httpContent);
 
 					dynamic httpResult = JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
 
@@ -244,7 +244,7 @@ namespace CalvaLio.Services
 			{
 				using (AuthorizedHttpClient client = new AuthorizedHttpClient())
 				{
-					HttpResponseMessage httpResponse = await client.DeleteAsync(new Uri("https://prod.backend.example/v1/me"));
+					HttpResponseMessage httpResponse = await client.DeleteAsync(new Uri($"{Constants.ServerRoot}/me"));
 
 					dynamic json = JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
 					response.Code = json.code;

@@ -34,7 +34,7 @@ namespace CalvaLio.Services
 					HttpContent content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(jsonRequest), Encoding.UTF8, "application/json");
 					// The event type travels in the query string and is not escaped, while points,
 					// phone and name go in the JSON body.
-					var url = new Uri($"https://api.pointsapp.example/v1/analytic?type={type}");
+					var url = new Uri($"{Constants.ServerRoot}/analytic?type={type}");
 					var response = await client.PostAsync(url, content);
 					var responseContent = await response.Content.ReadAsStringAsync();
 					dynamic des = Newtonsoft.Json.JsonConvert.DeserializeObject(responseContent);
@@ -56,7 +56,7 @@ namespace CalvaLio.Services
 			{
 				using (var client = new AuthorizedHttpClient())
 				{
-					var url = new Uri("https://api.pointsapp.example/v1/analytic");
+					var url = new Uri($"{Constants.ServerRoot}/analytic");
 					var response = await client.GetAsync(url);
 					var responseContent = await response.Content.ReadAsStringAsync();
 					dynamic des = Newtonsoft.Json.JsonConvert.DeserializeObject(responseContent);
@@ -83,7 +83,7 @@ namespace CalvaLio.Services
 			{
 				using (var client = new AuthorizedHttpClient())
 				{
-					var url = new Uri($"https://api.pointsapp.example/v1/transactions?page={page}");
+					var url = new Uri($"{Constants.ServerRoot}/transactions?page={page}");
 					var response = await client.GetAsync(url);
 					var responseContent = await response.Content.ReadAsStringAsync();
 					dynamic des = Newtonsoft.Json.JsonConvert.DeserializeObject(responseContent);
@@ -138,7 +138,7 @@ namespace CalvaLio.Services
 				{
 					// Phone is inserted unescaped, so characters such as '+' or '&' reach the
 					// server as URL syntax.
-					var url = new Uri($"https://api.pointsapp.example/v1/transactions?page={page}&phone={phone}");
+					var url = new Uri($"{Constants.ServerRoot}/transactions?page={page}&phone={phone}");
 					var response = await client.GetAsync(url);
 					var responseContent = await response.Content.ReadAsStringAsync();
 					dynamic des = Newtonsoft.Json.JsonConvert.DeserializeObject(responseContent);

@@ -199,7 +199,7 @@ namespace CalvaLio.Services
                     var body = new { purchaseToken, deviceType = "Android", applyTrial = false };
                     var requestObject = JsonConvert.SerializeObject(body);
                     var contentPostData = new StringContent(requestObject, Encoding.UTF8, "application/json");
-                    HttpResponseMessage rawResponse = await client.PostAsync(new Uri("https://prod.calvalioapp.com/v1/subscription"), contentPostData);
+                    HttpResponseMessage rawResponse = await client.PostAsync(new Uri($"{Constants.ServerRoot}/subscription"), contentPostData);
 
                     var result = rawResponse.Content.ReadAsStringAsync();
                     dynamic deserializeResponse = JsonConvert.DeserializeObject(result.Result);
@@ -223,7 +223,7 @@ namespace CalvaLio.Services
             {
                 using (AuthorizedHttpClient client = new AuthorizedHttpClient())
                 {
-                    HttpResponseMessage rawResponse = await client.GetAsync(new Uri("https://prod.calvalioapp.com/v1/subscription"));
+                    HttpResponseMessage rawResponse = await client.GetAsync(new Uri($"{Constants.ServerRoot}/subscription"));
 
                     var result = rawResponse.Content.ReadAsStringAsync();
                     dynamic deserializeResponse = JsonConvert.DeserializeObject(result.Result);

@@ -30,7 +30,7 @@ namespace CalvaLio.Services
                     keyValues.Add(key, value);
                     var content = new StringContent(JsonConvert.SerializeObject(keyValues), System.Text.Encoding.UTF8,
                         "application/json");
-                    var response = await httpClient.MyPatchAsync(new Uri("https://prod.backend.example/v1/company"), content);
+                    var response = await httpClient.MyPatchAsync(new Uri($"{Constants.ServerRoot}/company"), content);
                     // ReadAsStringAsync().Result blocks this thread inside an async method; a body
                     // without a "code" field, or one that is not JSON, throws here and the error
                     // is swallowed below.
@@ -56,7 +56,7 @@ namespace CalvaLio.Services
                 {
                     var content = new StringContent(JsonConvert.SerializeObject(dict), System.Text.Encoding.UTF8,
                         "application/json");
-                    var response = await httpClient.MyPatchAsync(new Uri("https://prod.backend.example/v1/company"), content);
+                    var response = await httpClient.MyPatchAsync(new Uri($"{Constants.ServerRoot}/company"), content);
                     dynamic result = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
                     serviceResponse.Code = (int)result.code;
                 }
@@ -76,7 +76,7 @@ namespace CalvaLio.Services
                     var content = new StringContent(JsonConvert.SerializeObject(new { welcomeText = welcomeText, password = password }), System.Text.Encoding.UTF8,
                         "application/json");
                     // This uses PatchAsync rather than MyPatchAsync like the other updates.
-                    var response = await httpClient.PatchAsync(new Uri("https://prod.backend.example/v1/company/welcomeText"), content);
+                    var response = await httpClient.PatchAsync(new Uri($"{Constants.ServerRoot}/company/welcomeText"), content);
                     dynamic result = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
                     serviceResponse.Code = (int)result.code;
                 }
@@ -93,7 +93,7 @@ namespace CalvaLio.Services
             {
                 using (var httpClient = new AuthorizedHttpClient())
                 {
-                    var response = await httpClient.GetAsync(new Uri("https://prod.backend.example/v1/company/smsSettings"));
+                    var response = await httpClient.GetAsync(new Uri($"{Constants.ServerRoot}/company/smsSettings"));
                     dynamic result = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
                     serviceResponse.Code = (int)result.code;
                     // Fields are filled one by one, so a missing or mistyped later field, e.g. a

@@ -29,7 +29,7 @@ namespace CalvaLio.Services
 				using (var client = new AuthorizedHttpClient())
 				{
 		
-					var AddCustomerUri = new Uri("https://prod.rewards-api.example/v1/customer");
+					var AddCustomerUri = new Uri($"{Constants.ServerRoot}/customer");
 
 					var json = JsonConvert.SerializeObject(new
 					{
@@ -72,7 +72,7 @@ namespace CalvaLio.Services
 				{
 		
 					// The phone is appended to the query exactly as given.
-					var AddCustomerUri = new Uri("https://prod.rewards-api.example/v1/customer?phone=" + phone);
+					var AddCustomerUri = new Uri($"{Constants.ServerRoot}/customer?phone=" + phone);
 					var getResponse = await client.GetAsync(AddCustomerUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 
@@ -119,7 +119,7 @@ namespace CalvaLio.Services
 					// decides the JSON type sent, so points go as a number and notes as a string.
 					var dic = new Dictionary<string, T>();
 					dic.Add(property, value);
-					var UpdateCustomerUri = new Uri($"https://prod.rewards-api.example/v1/customer/{customerId}");
+					var UpdateCustomerUri = new Uri($"{Constants.ServerRoot}/customer/{customerId}");
 
 					HttpContent content = new StringContent(JsonConvert.SerializeObject(dic),Encoding.UTF8, "application/json");
 					var patchResponse = await client.MyPatchAsync(UpdateCustomerUri, content);
@@ -147,7 +147,7 @@ namespace CalvaLio.Services
 				using (var client = new AuthorizedHttpClient())
 				{
 
-					var DeleteCustomerUri = new Uri($"https://prod.rewards-api.example/v1/customer/{customerId}");
+					var DeleteCustomerUri = new Uri($"{Constants.ServerRoot}/customer/{customerId}");
 
 					var deleteResponse = await client.DeleteAsync(DeleteCustomerUri);
 
@@ -176,7 +176,7 @@ namespace CalvaLio.Services
 		
 					// Pages are requested by number. The paging size and the starting index are
 					// set by the service.
-					var GetCustomersUri = new Uri($"https://prod.rewards-api.example/v1/customers?page={page}");
+					var GetCustomersUri = new Uri($"{Constants.ServerRoot}/customers?page={page}");
 					var getResponse = await client.GetAsync(GetCustomersUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 
@@ -243,7 +243,7 @@ namespace CalvaLio.Services
 				{
 		
 					// The name, phone and page are placed into the query exactly as given.
-					var GetCustomersUri = new Uri($"https://prod.rewards-api.example/v1/customers/search?name={name}&phone={phone}&page={page}");
+					var GetCustomersUri = new Uri($"{Constants.ServerRoot}/customers/search?name={name}&phone={phone}&page={page}");
 					var getResponse = await client.GetAsync(GetCustomersUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 
@@ -300,7 +300,7 @@ namespace CalvaLio.Services
 	
 					// The service builds and sends the spreadsheet e-mail itself, so only the
 					// result code comes back.
-					var chargesUri = new Uri("https://prod.rewards-api.example/v1/emailCustomerCsv");
+					var chargesUri = new Uri($"{Constants.ServerRoot}/emailCustomerCsv");
 					var getResponse = await client.GetAsync(chargesUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 

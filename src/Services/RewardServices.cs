@@ -28,7 +28,7 @@ namespace CalvaLio.Services
                         cost,
                         description
                     }), Encoding.UTF8, "application/json");
-                    var httpRes = await client.PostAsync(new Uri("https://prod.backend.example/v1/rewards"), content);
+                    var httpRes = await client.PostAsync(new Uri($"{Constants.ServerRoot}/rewards"), content);
                     // Reads the body whatever the HTTP status, so an error reply still yields the
                     // service's own code when it sends one.
                     var res = httpRes.Content.ReadAsStringAsync().Result;
@@ -56,7 +56,7 @@ namespace CalvaLio.Services
             {
                 using (var client = new AuthorizedHttpClient())
                 {
-                    var httpRes = await client.GetAsync(new Uri("https://prod.backend.example/v1/rewards"));
+                    var httpRes = await client.GetAsync(new Uri($"{Constants.ServerRoot}/rewards"));
                     var res = httpRes.Content.ReadAsStringAsync().Result;
                     dynamic jsonObject = JsonConvert.DeserializeObject(res);
                     serviceResponse.Code = jsonObject.code;
@@ -101,7 +101,7 @@ namespace CalvaLio.Services
                     // PATCH goes through the client's own helper rather than a built-in HttpClient
                     // method.
                     var httpRes = await client.MyPatchAsync(
-                        new Uri($"https://prod.backend.example/v1/rewards/{rewardId}"),
+                        new Uri($"{Constants.ServerRoot}/rewards/{rewardId}"),
                         content
                     );
                     var res = httpRes.Content.ReadAsStringAsync().Result;
@@ -124,7 +124,7 @@ namespace CalvaLio.Services
             {
                 using (var client = new AuthorizedHttpClient())
                 {
-                    var httpRes = await client.DeleteAsync(new Uri($"https://prod.backend.example/v1/rewards/{rewardId}"));
+                    var httpRes = await client.DeleteAsync(new Uri($"{Constants.ServerRoot}/rewards/{rewardId}"));
                     var res = httpRes.Content.ReadAsStringAsync().Result;
                     dynamic jsonObject = JsonConvert.DeserializeObject(res);
                     serviceResponse.Code = jsonObject.code;

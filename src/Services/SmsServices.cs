@@ -24,7 +24,7 @@ namespace CalvaLio.Services
                     Message = message,
                     Password = password
                 }), Encoding.UTF8, "application/json");
-                var url = "https://prod.backend.example/v1/sms";
+                var url = $"{Constants.ServerRoot}/sms";
 
                 // The result code comes from the JSON body, not the HTTP status, so a non-JSON
                 // error body throws and is swallowed.

@@ -29,7 +29,7 @@ namespace CalvaLio.Services
                     Name = name,
                     Password = password
                 }), Encoding.UTF8, "application/json");
-                var url = "https://prod.backend.example/v1/subusers";
+                var url = $"{Constants.ServerRoot}/subusers";
 
                 var result = await authorizedHttpClient.PostAsync(new System.Uri(url), requestContent);
                 dynamic resultContent = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
@@ -49,7 +49,7 @@ namespace CalvaLio.Services
                 using var authorizedHttpClient = new AuthorizedHttpClient();             
 
                 // Page is sent as given; zero or negative values are not checked here.
-                var url = $"https://prod.backend.example/v1/subusers{"?page=" + page}";
+                var url = $"{Constants.ServerRoot}/subusers{"?page=" + page}";
 
                 var result = await authorizedHttpClient.GetAsync(new Uri(url));
                 dynamic resultContent = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
@@ -99,7 +99,7 @@ namespace CalvaLio.Services
                 dict.Add(property, value);
                 
                 HttpContent requestContent = new StringContent(JsonConvert.SerializeObject(dict), Encoding.UTF8, "application/json");
-                var url = $"https://prod.backend.example/v1/subusers/{userId}";
+                var url = $"{Constants.ServerRoot}/subusers/{userId}";
 
                 var result = await authorizedHttpClient.MyPatchAsync(new Uri(url), requestContent);
                 dynamic resultContent = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
@@ -118,7 +118,7 @@ namespace CalvaLio.Services
             try
             {
                 using var authorizedHttpClient = new AuthorizedHttpClient();
-                var url = $"https://prod.backend.example/v1/subusers/{userId}";
+                var url = $"{Constants.ServerRoot}/subusers/{userId}";
 
                 var result = await authorizedHttpClient.DeleteAsync(new Uri(url));
                 dynamic resultContent = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);

@@ -5,10 +5,7 @@ using System.Linq;
 namespace CalvaLio.Pages.WelcomePages {
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("/Users/developer/Desktop/git/CalvaLio/CalvaLio/CalvaLio/Pages/WelcomePages/" +
-        "TermsPage.xaml")]
-    public class TermsPage : global::Xamarin.Forms.ContentPage {
+    public partial class TermsPage : global::Xamarin.Forms.ContentPage {
         
         public TermsPage() {
             this.InitializeComponent();
@@ -25,11 +22,6 @@ namespace CalvaLio.Pages.WelcomePages {
                     await Navigation.PopModalAsync();
                 }
             }
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void InitializeComponent() {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(TermsPage));
         }
     }
 }

@@ -1,12 +1,9 @@
-using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Services;
 using CalvaLio.Controls;
 using CalvaLio.CustomClasses;
 using CalvaLio.Enums;
 using CalvaLio.Extensions;
 using CalvaLio.Models;
-using CalvaLio.Models.Response;
-using CalvaLio.Resources;
 using CalvaLio.Services;
 using System;
 using Xamarin.Forms;

@@ -24,7 +24,7 @@ namespace CalvaLio.Pages.DashboardPages.ProgramPages
         {
             (sender as Button).ShowBusy(circleButton: false);
             // The button stays busy until the modal push completes.
-            await Navigation.PushModalAsync(new NavigationSheetPage(new DefineRewardPage()));
+            await Navigation.PushModalAsync(new NavigationSheetPage(new DefineRewardPage(true)));
             (sender as Button).HideBusy(hideCircleButton: false);
         }
 
@@ -35,7 +35,7 @@ namespace CalvaLio.Pages.DashboardPages.ProgramPages
             // The cast above yields null when the tapped item is null, so nothing opens then.
             if (!(reward is null))
             {
-                await Navigation.PushAsync(new DefineRewardPage(false, id: reward.Id, rewardText: reward.Description, cost: reward.Cost));
+                await Navigation.PushAsync(new DefineRewardPage(false, rewardId: reward.Id, description: reward.Description, cost: reward.Cost));
             }
         }
 

@@ -1,13 +1,9 @@
-using FFImageLoading.Forms.Platform;
 using FFImageLoading.Svg.Forms;
 using Newtonsoft.Json;
 using CalvaLio.Controls;
 using CalvaLio.CustomClasses;
 using CalvaLio.Extensions;
 using CalvaLio.Models;
-using CalvaLio.Pages.DashboardPages.Loyalty;
-using CalvaLio.Pages.DashboardPages.Rules.RuleDetailsPages;
-using CalvaLio.Pages.PopupPages.RegisterCustomerPopup;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

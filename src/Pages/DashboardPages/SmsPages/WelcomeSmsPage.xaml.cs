@@ -1,7 +1,6 @@
 using Rg.Plugins.Popup.Services;
 using CalvaLio.Controls;
 using CalvaLio.CustomClasses;
-using CalvaLio.CustomClasses.StaticValues;
 using CalvaLio.Extensions;
 using CalvaLio.Models;
 using CalvaLio.Pages.WelcomePages;
