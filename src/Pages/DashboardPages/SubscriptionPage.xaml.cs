@@ -91,7 +91,7 @@ namespace CalvaLio.Pages.DashboardPages
                             // count is added to local midnight and the date is shown without any
                             // time-zone conversion; a count of 86400000 yields 2 January 1970.
                             DateTime utcTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local);
-                            utcTime = utcTime.AddMilliseconds(response.Content.expireEpoch);
+                            utcTime = utcTime.AddMilliseconds((double)response.Content.expireEpoch);
                             var date = utcTime.ToShortDateString();
 
                             SubscribedDescriptionLabel.Text = Utility.Translate("AlreadySubscribed");
