@@ -6,6 +6,17 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages
 {
     public partial class ProfilePage : ContentPage
     {
+        ListView CompanyListView;
+        StackLayout CompanyNameContainer;
+        Label CompanyNameLabel, EmailOrUsernameLabel, AccountTypeLabel, JoinDateLabel,
+            AllTimeCustomersLabel, AllTimeEarnedLabel, AllTimeRedeemedLabel,
+            Last30DaysEmptyLabel, Last30DaysCustomersLabel, Last30DaysEarnedLabel, Last30DaysRedeemedLabel,
+            Last7DaysEmptyLabel, Last7DaysCustomersLabel, Last7DaysEarnedLabel, Last7DaysRedeemedLabel;
+        Button EditNameButton, ChangePhoneFormatButton, DeleteButton;
+        Grid AllTimeDataContainer, AllTimeChartContainer, Last30DaysDataContainer, Last30DaysChartContainer,
+            Last7DaysDataContainer, Last7DaysChartContainer;
+        CalvaLio.Controls.BusyScreen BusyScreen;
+
         private void InitializeComponent()
         {
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);

@@ -20,6 +20,19 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages
 {
     public partial class ProfilePage : ContentPage
     {
+        public ProfilePage()
+        {
+            InitializeComponent();
+
+            // Queued so the constructor returns first; the busy screen covers the page until Load ends.
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                BusyScreen.Show();
+                await Load();
+                BusyScreen.Hide();
+            });
+        }
+
         private async Task Load()
         {
             ServiceResponse response = await AnalyticServices.GetAnalytics();

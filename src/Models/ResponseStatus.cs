@@ -1,0 +1,8 @@
+namespace CalvaLio.Models
+{
+    public enum ResponseStatus
+    {
+        OK = 0,
+        InternalServerError = 500
+    }
+}

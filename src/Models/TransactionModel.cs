@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace CalvaLio.Models
+{
+    public class TransactionModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Phone { get; set; }
+        public string Date { get; set; }
+        public string Time { get; set; }
+        public string AdjustedBy { get; set; }
+        public string Change { get; set; }
+        public Color ChangeColor { get; set; }
+    }
+}

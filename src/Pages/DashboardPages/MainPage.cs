@@ -1,0 +1,40 @@
+using System.Threading.Tasks;
+using CalvaLio.Models;
+using CalvaLio.Pages.DashboardPages.CustomerPages;
+using CalvaLio.Pages.DashboardPages.ProfilePages;
+using CalvaLio.Pages.DashboardPages.ProgramPages;
+using CalvaLio.Pages.DashboardPages.SmsPages;
+using CalvaLio.Pages.DashboardPages.TeamMembersPages;
+using Xamarin.Forms;
+
+namespace CalvaLio.Pages.DashboardPages
+{
+    /// <summary>
+    /// The signed-in root: the menu as Master and the chosen page, Home first, as Detail.
+    /// </summary>
+    public class MainPage : MasterDetailPage
+    {
+        public MainPage()
+        {
+            MasterBehavior = MasterBehavior.Popover;
+            Master = new MenuPage();
+            Detail = new NavigationPage(new CustomerPage());
+        }
+
+        public Task NavigateFromMenu(MenuItemType id)
+        {
+            Detail = new NavigationPage(id switch
+            {
+                MenuItemType.Profile => new ProfilePage(),
+                MenuItemType.Rewards => new RewardListPage(),
+                MenuItemType.Sms => new SmsTopPage(),
+                MenuItemType.TeamMembers => new TeamMemberListPage(),
+                MenuItemType.AllCustomers => new CustomerExportPage(),
+                MenuItemType.Subscription => new SubscriptionPage(),
+                _ => (Page)new CustomerPage()
+            });
+            IsPresented = false;
+            return Task.CompletedTask;
+        }
+    }
+}
