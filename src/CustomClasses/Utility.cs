@@ -2,11 +2,10 @@ using System;
 using System.Globalization;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
-using System.Reflection;
-using System.Resources;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CalvaLio.Enums;
+using CalvaLio.Resx;
 using CalvaLio.Services;
 using Xamarin.Forms;
 
@@ -14,8 +13,6 @@ namespace CalvaLio.CustomClasses
 {
     public static class Utility
     {
-        private static readonly ResourceManager Resources = new ResourceManager("CalvaLio.Resx.AppResources", typeof(Utility).GetTypeInfo().Assembly);
-
         // GSM 03.38 default alphabet (without the escape code) and its extension table.
         private const string GsmAlphabet = "@£$¥èéùìòÇ\nØø\rÅåΔ_ΦΓΛΩΠΨΣΘΞÆæßÉ !\"#¤%&'()*+,-./0123456789:;<=>?¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ§¿abcdefghijklmnopqrstuvwxyzäöñüà"
             + "\f^{}\\[~]|€";
@@ -25,7 +22,7 @@ namespace CalvaLio.CustomClasses
         /// </summary>
         public static string Translate(this string key)
         {
-            return Resources.GetString(key, CultureInfo.CurrentUICulture);
+            return AppResources.ResourceManager.GetString(key, CultureInfo.CurrentUICulture);
         }
 
         public static bool IsValidEmail(string email)
