@@ -1,7 +1,6 @@
 using System;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics.Drawables;
 using Android.Graphics;
 using AndroidX.Core.Content;
 using Xamarin.Forms;

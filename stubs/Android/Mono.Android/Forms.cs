@@ -1,0 +1,59 @@
+// Stand-in for Android: Xamarin.Forms.Platform.Android (Forms.Init, the activity that loads the app, EntryRenderer).
+using System;
+using Android.Content;
+using Android.OS;
+using Android.Widget;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        // Sets up Xamarin.Forms without a device: platform services over the main looper, phone idiom, renderers and dependencies.
+        public static void Init(Context activity, Bundle bundle)
+        {
+            Device.SetIdiom(TargetIdiom.Phone);
+            Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
+            Device.Info = new Platform.Android.AndroidDeviceInfo();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : global::Android.App.Activity
+    {
+        protected void LoadApplication(Application application) => Application.Current = application;
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    // Nothing is rendered here, so no renderer is created and Control stays null.
+    public class EntryRenderer
+    {
+        public EntryRenderer(Context context) { }
+
+        public EditText Control { get; }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<Entry> e) { }
+
+        protected virtual void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e) { }
+    }
+}
