@@ -43,7 +43,7 @@ namespace CalvaLio.Tests
             listener.Stop();
 
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "CalvaLio.sln")))
+            while (!File.Exists(Path.Combine(dir.FullName, "CalvaLio.slnx")))
                 dir = dir.Parent;
             var server = Directory.GetFiles(Path.Combine(dir.FullName, "stubs", "Server", "bin"), "CalvaLio.Server.dll", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
