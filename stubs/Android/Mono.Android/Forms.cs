@@ -1,5 +1,6 @@
 // Stand-in for Android: Xamarin.Forms.Platform.Android (Forms.Init, the activity that loads the app, EntryRenderer).
 using System;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
@@ -30,7 +31,36 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
-        protected void LoadApplication(Application application) => Application.Current = application;
+        protected void LoadApplication(Application application)
+        {
+            Application.Current = application;
+            application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage); };
+            application.ModalPushed += (s, e) => { Below(application, 1).SendDisappearing(); Show(e.Modal); };
+            application.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Below(application, 0).SendAppearing(); };
+            Show(application.MainPage);
+        }
+
+        static Page Below(Application application, int skip) =>
+            application.MainPage.Navigation.ModalStack.Reverse().Skip(skip).FirstOrDefault() ?? application.MainPage;
+
+        // As the platform does for a page it shows: it appears, and so do the pages later shown in it.
+        static void Show(Page page)
+        {
+            if (page is NavigationPage navigation)
+            {
+                navigation.Pushed += (s, e) => { navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault()?.SendDisappearing(); e.Page.SendAppearing(); };
+                navigation.Popped += (s, e) => { e.Page.SendDisappearing(); navigation.CurrentPage.SendAppearing(); };
+            }
+            else if (page is MasterDetailPage master)
+            {
+                master.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(MasterDetailPage.Detail)) master.Detail?.SendDisappearing(); };
+                master.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(MasterDetailPage.Detail)) Show(master.Detail); };
+                Show(master.Master);
+                Show(master.Detail);
+            }
+            page?.SendAppearing();
+        }
     }
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
