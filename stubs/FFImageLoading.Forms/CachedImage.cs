@@ -15,12 +15,3 @@ namespace FFImageLoading.Forms
         public Aspect Aspect { get; set; } = Aspect.AspectFit;
     }
 }
-
-// src names this platform namespace in a using directive only.
-namespace FFImageLoading.Forms.Platform
-{
-    public static class CachedImageRenderer
-    {
-        public static void Init(bool? enableFastRenderer = null) { }
-    }
-}

@@ -74,7 +74,6 @@ namespace Rg.Plugins.Popup.Contracts
     {
         IReadOnlyList<PopupPage> PopupStack { get; }
         Task PushAsync(PopupPage page, bool animate = true);
-        Task PopAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
@@ -102,8 +101,6 @@ namespace Rg.Plugins.Popup.Services
             page.NavigationProxy.Inner = CurrentPage(modals.Count > 0 ? modals[modals.Count - 1] : main).NavigationProxy;
             await page.Appear();
         }
-
-        public Task PopAsync(bool animate = true) => RemovePageAsync(_stack[_stack.Count - 1], animate);
 
         public async Task RemovePageAsync(PopupPage page, bool animate = true)
         {

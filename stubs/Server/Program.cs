@@ -128,9 +128,10 @@ object Handle(HttpRequest r, string path, JsonObject b)
 		case "PATCH /company":
 		{
 			string? name = S(b, "name"), cc = S(b, "countryCode"), iso = S(b, "countryIsoCode");
-			if (name == null && (Blank(cc) || Blank(iso)) || name != null && Blank(name)) return C(1);
+			if (name == null && (Blank(cc) || iso == null) || name != null && Blank(name)) return C(1);
 			if (name != null) company.Name = name.Trim();
-			if (!Blank(cc) && !Blank(iso)) (company.CountryCode, company.CountryIsoCode) = (cc, iso);
+			// "Can't find my country" sends code 0 and an empty ISO code: texting is off.
+			if (!Blank(cc) && iso != null) (company.CountryCode, company.CountryIsoCode) = (Blank(iso) ? null : cc, iso);
 			return C(0);
 		}
 		case "PATCH /company/welcomeText":
