@@ -96,7 +96,7 @@ namespace CalvaLio.Services
                         // Content is the dynamic server JSON, so a missing isActive field only
                         // fails at run time and ends up in the general catch as
                         // InternalServerError.
-                        if (!((dynamic)validateTokenResponse.Content).isActive)
+                        if (!(bool)((dynamic)validateTokenResponse.Content).isActive)
                         {
                             var connected = await CrossInAppBilling.Current.ConnectAsync();
                             if (connected)

@@ -82,7 +82,7 @@ namespace CalvaLio.Pages.DashboardPages
                     {
                         var subscriptionProduct = localizedPriceResponse.Content as Plugin.InAppBilling.InAppBillingProduct;
 
-                        if (response.Content.isActive)
+                        if ((bool)response.Content.isActive)
                         {
                             AlreadySubscribedLayout.IsVisible = true;
                             SubscriptionNeededLayout.IsVisible = false;
