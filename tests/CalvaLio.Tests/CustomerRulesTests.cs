@@ -31,7 +31,7 @@ public class CustomerRulesTests
         Page page = find ? home : await AddPage(home, phone, "Cara");
         if (find)
             await TypeIn(home, "PhoneEntry", phone);
-        await Hit(() => page, find ? "Find" : "AddCustomer");
+        await Press(() => page, find ? "Find" : "AddCustomer");
         if (error == null)
             await Said("Add Customer?");
         else
@@ -60,10 +60,10 @@ public class CustomerRulesTests
         Assert.Equal(("3", false), await Shown("2.6"));
         Assert.Equal(("0", true), await Shown("abc"));
         Assert.Equal(("5", false), await Shown("100"));
-        await Hit(() => profile, "Add");
+        await Press(() => profile, "Add");
         await Said("Success");
         Assert.Equal(Constants.MaxPoints, (ulong)(await Fetch(token, phone))["points"]);
-        await Hit(() => profile, "\uF067");
+        await Press(() => profile, "\uF067");
         Assert.Equal("0", await Ui(() => entry.Text));
     }
 
@@ -79,7 +79,7 @@ public class CustomerRulesTests
         var home = await Home(email);
         Page page = newCustomer ? await AddPage(home, phone, "Ann") : await Profile(home, phone);
         await TypeIn(page, "PointsEntry", "100001");
-        await Hit(() => page, newCustomer ? "AddCustomer" : "Add");
+        await Press(() => page, newCustomer ? "AddCustomer" : "Add");
         Assert.Equal("The maximum amount that can be earned in one transaction is 100,000 ★", await Said("Limit Exceeded"));
         var customer = await Fetch(token, phone);
         Assert.Equal(newCustomer ? "303" : "40", (string)(customer["points"] ?? customer["code"]));
@@ -92,9 +92,9 @@ public class CustomerRulesTests
         await Task.WhenAll(Enumerable.Range(0, 100).Select(i => Add(token, NewPhone(), "Guest")));
         var phone = NewPhone();
         var add = await AddPage(await Home(email), phone, "Extra");
-        await Hit(() => add, "AddCustomer");
+        await Press(() => add, "AddCustomer");
         Assert.Equal("Without a subscription you can have up to 100 customers. Please subscribe to add more.", await Said("Subscription Required"));
-        await Hit(() => Popup, "Proceed");
+        await Press(() => Popup, "Proceed");
         await WaitFor(() => Current is SubscriptionPage && Application.Current.MainPage.Navigation.ModalStack.Count == 0);
         Assert.Equal(303, (int)(await Fetch(token, phone))["code"]);
     }

@@ -66,13 +66,13 @@ static class CustomerKit
     public static async Task<CustomerProfilePage> Profile(CustomerPage home, string phone)
     {
         await TypeIn(home, "PhoneEntry", phone);
-        await Hit(() => home, "Find");
+        await Press(() => home, "Find");
         return await Loaded<CustomerProfilePage>();
     }
 
     public static async Task<NewCustomerPage> AddPage(CustomerPage home, string phone = "", string name = "")
     {
-        await Hit(() => home, "\uf067");
+        await Press(() => home, "\uf067");
         var page = await WaitFor(() => Current as NewCustomerPage);
         await TypeIn(page, "PhoneEntry", phone);
         await TypeIn(page, "NameEntry", name);
@@ -80,15 +80,6 @@ static class CustomerKit
     }
 
     public static Task TypeIn(Element page, string entry, string text) => Type(Get<InputView>(page, entry), text);
-
-    public static Button ButtonIn(Element root, string key) =>
-        All(root).OfType<Button>().FirstOrDefault(b => b.Text == (CustomClasses.Utility.Translate(key) ?? key) && IsShown(b));
-
-    static IEnumerable<Element> All(Element root) =>
-        Tree(root).SelectMany(e => e is ListView list && list.Header is Element header ? All(header).Prepend(e) : new[] { e });
-
-    public static async Task Hit(Func<Element> root, string key) =>
-        await Press(await WaitFor(() => ButtonIn(root(), key) is Button b && b.IsEnabled ? b : null));
 
     public static Task<string> Text(Element page, string label) => Ui(() => Get<Label>(page, label).Text);
 
@@ -105,7 +96,7 @@ static class CustomerKit
     {
         var entry = await WaitFor(() => Popup as EntryPopup);
         await Ui(() => entry.Text = text);
-        await Hit(() => entry, button);
+        await Press(() => entry, button);
     }
 
     // The message of the popup that shows header.
@@ -129,9 +120,9 @@ public class CustomerTests
 
         var unknown = NewPhone();
         await TypeIn(home, "PhoneEntry", unknown);
-        await Hit(() => home, "Find");
+        await Press(() => home, "Find");
         Assert.Equal($"There is no customer with phone number {Masked(unknown)}.", await Said("Add Customer?"));
-        await Hit(() => Popup, "Yes");
+        await Press(() => Popup, "Yes");
         var add = await WaitFor(() => Current as NewCustomerPage);
         Assert.Equal(Masked(unknown), await Ui(() => Get<Entry>(add, "PhoneEntry").Text));
     }
@@ -146,21 +137,21 @@ public class CustomerTests
         await Add(token, bob, "Bob");
         var home = await Home(email);
 
-        await Hit(() => home, "AdvancedSearch");
+        await Press(() => home, "AdvancedSearch");
         var search = await WaitFor(() => Current as CustomerSearchPage);
-        await Hit(() => search, "Search");
+        await Press(() => search, "Search");
         Assert.Equal("Please enter a name or a phone number.", await Text(search, "ErrorLabel"));
 
         var list = Get<ListView>(search, "CustomersListView");
         await TypeIn(search, "NameEntry", "ann");
-        await Hit(() => search, "Search");
+        await Press(() => search, "Search");
         await WaitFor(() => Rows<object>(list).Count == 20);
         await ScrollToEnd(list);
         await WaitFor(() => Rows<object>(list).Count == 21);
 
         await TypeIn(search, "NameEntry", "");
         await TypeIn(search, "PhoneEntry", bob[2..]);
-        await Hit(() => search, "Search");
+        await Press(() => search, "Search");
         var row = await WaitFor(() => Rows<CustomerModel>(list) is var rows && rows.Count == 1 && rows[0].Name == "Bob" ? rows[0] : null);
         await TapRow(list, row);
         var profile = await WaitFor(() => Current as CustomerProfilePage);
@@ -175,9 +166,9 @@ public class CustomerTests
         var phone = NewPhone();
         var add = await AddPage(home, phone, "Cara");
         await TypeIn(add, "PointsEntry", "49");
-        await Hit(() => add, "\uF067");
+        await Press(() => add, "\uF067");
         await Ui(() => Get<CheckBox>(add, "IsSendWelcomeTextCheckBox").IsChecked = true);
-        await Hit(() => add, "AddCustomer");
+        await Press(() => add, "AddCustomer");
 
         Assert.Equal($"{Masked(phone)} \"Cara\" was added with 50 ★ and was sent the welcome text.", await Said("Customer Added"));
         await WaitFor(() => Current == home && Get<Entry>(home, "PhoneEntry").Text == Masked(phone));
@@ -198,23 +189,23 @@ public class CustomerTests
         var profile = await Profile(await Home(email), phone);
         var history = Get<ListView>(profile, "HistoryListView");
         Task<string[]> Shown() => Ui(() => new[] { "PointsLabel", "EarnedLabel", "RedeemedLabel" }.Select(l => Get<Label>(profile, l).Text)
-            .Append(string.Join(" ", Rows<CustomerTransactionModel>(history).Select(t => t.Change))).Append($"{ButtonIn(profile, "Cake  50 ★") != null}").ToArray());
+            .Append(string.Join(" ", Rows<CustomerTransactionModel>(history).Select(t => t.Change))).Append($"{ButtonOf(profile, "Cake  50 ★") != null}").ToArray());
 
         Assert.Equal(new[] { "40", "Earned: 40", "Redeemed: 0", "+40", "False" }, await Shown());
 
         await TypeIn(profile, "PointsEntry", "25");
-        await Hit(() => profile, "Add");
+        await Press(() => profile, "Add");
         Assert.Equal("+25 ★", await Said("Success"));
         Assert.Equal(new[] { "65", "Earned: 65", "Redeemed: 0", "+25 +40", "True" }, await Shown());
-        await Hit(() => Popup, "Close");
+        await Press(() => Popup, "Close");
 
-        await Hit(() => profile, "Coffee  30 ★");
-        await Hit(() => Popup, "Confirm");
+        await Press(() => profile, "Coffee  30 ★");
+        await Press(() => Popup, "Confirm");
         await WaitFor(() => Rows<object>(history).Count == 3);
         Assert.Equal(new[] { "35", "Earned: 65", "Redeemed: 30", "-30 +25 +40", "False" }, await Shown());
 
         await TypeIn(profile, "NotesEditor", "Likes oat milk");
-        await Hit(() => profile, "Save");
+        await Press(() => profile, "Save");
         await Said("Saved");
         var customer = await Fetch(token, phone);
         Assert.Equal((35UL, 65UL, 30UL, "Likes oat milk"), ((ulong)customer["points"], (ulong)customer["earned"], (ulong)customer["redeemed"], (string)customer["notes"]));
@@ -229,23 +220,23 @@ public class CustomerTests
         var home = await Home(email);
         var profile = await Profile(home, phone);
 
-        await Hit(() => profile, "\uf304");
-        await Hit(() => Popup, "ChangeName");
+        await Press(() => profile, "\uf304");
+        await Press(() => Popup, "ChangeName");
         await Answer("Annie", "Submit");
         await WaitFor(() => Get<Label>(profile, "NameLabel").Text == "Annie" && Popup == null);
 
         var newPhone = NewPhone();
-        await Hit(() => profile, "\uf304");
-        await Hit(() => Popup, "ChangePhoneNumber");
+        await Press(() => profile, "\uf304");
+        await Press(() => Popup, "ChangePhoneNumber");
         await Answer(newPhone, "Submit");
         Assert.Equal($"Change the phone number of Annie to {Masked(newPhone)}?", await Said("Change the phone number"));
-        await Hit(() => Popup, "Confirm");
+        await Press(() => Popup, "Confirm");
         await WaitFor(() => Get<Label>(profile, "PhoneLabel").Text == Masked(newPhone) && Popup == null);
         Assert.Equal("Annie", (string)(await Fetch(token, newPhone))["name"]);
 
-        await Hit(() => profile, "\uf304");
-        await Hit(() => Popup, "DeleteCustomer");
-        await Hit(() => Popup, "Continue");
+        await Press(() => profile, "\uf304");
+        await Press(() => Popup, "DeleteCustomer");
+        await Press(() => Popup, "Continue");
         await WaitFor(() => Popup is EntryPopup p && !Get<Button>(p, "SubmitButton").IsEnabled);
         await Answer("DELETE", "Confirm");
         await WaitFor(() => Current == home && Popup == null);
@@ -264,7 +255,7 @@ public class CustomerTests
         await Change(token, "redeemed", 5, bob, "Bob");
         var home = await Home(email);
 
-        await Hit(() => home, "ViewHistory");
+        await Press(() => home, "ViewHistory");
         var list = Get<ListView>(await WaitFor(() => Current as TransactionsPage), "TransactionsListView");
         var first = await WaitFor(() => Rows<TransactionModel>(list) is var rows && rows.Count == 20 ? rows[0] : null);
         Assert.Equal(("Bob", "-5", email), (first.Name, first.Change, first.AdjustedBy));
@@ -286,7 +277,7 @@ public class CustomerTests
         var menu = Get<ListView>(((MainPage)Application.Current.MainPage).Master, "ListViewMenu");
         await TapRow(menu, await Ui(() => Rows<HomeMenuItem>(menu).First(m => m.Id == MenuItemType.AllCustomers)));
         var page = await Loaded<CustomerExportPage>();
-        await Hit(() => page, "ExportToEmail");
+        await Press(() => page, "ExportToEmail");
         await Said("Nothing to Export");
 
         var phones = Enumerable.Range(0, 21).Select(i => NewPhone()).ToList();
@@ -298,8 +289,8 @@ public class CustomerTests
         await ScrollToEnd(list);
         await WaitFor(() => Rows<object>(list).Count == 21);
 
-        await Hit(() => page, "ExportToEmail");
-        await Hit(() => Popup, "Send");
+        await Press(() => page, "ExportToEmail");
+        await Press(() => Popup, "Send");
         await WaitFor(() => Get<Label>(page, "StatusLabel").IsVisible && !Get<Button>(page, "ExportCustomersButton").IsVisible);
         var csv = Backend.WaitForOutbox($"MAIL to {Regex.Escape(email)}: Customers of Corner Cafe \\(customers.csv\\)\\n((?:.*\\n)*?)=== END").Split('\n', StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal("phone,name,points,earned,redeemed,joinDate,notes", csv[0]);

@@ -255,7 +255,10 @@ namespace CalvaLio.Tests
         public static IEnumerable<Element> Tree(Element root)
         {
             yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
+            var children = ((IElementController)root).LogicalChildren.AsEnumerable();
+            if (root is ListView list)
+                children = children.Append(list.HeaderElement).Append(list.FooterElement).Where(e => e != null);
+            foreach (var child in children)
                 foreach (var element in Tree(child))
                     yield return element;
         }
