@@ -14,6 +14,8 @@ namespace CalvaLio.Pages.DashboardPages
     /// </summary>
     public class MainPage : MasterDetailPage
     {
+        MenuItemType _shown = MenuItemType.Home;
+
         public MainPage()
         {
             MasterBehavior = MasterBehavior.Popover;
@@ -21,18 +23,25 @@ namespace CalvaLio.Pages.DashboardPages
             Detail = new NavigationPage(new CustomerPage());
         }
 
+        /// <summary>
+        /// Shows the page of the chosen item, unless it already shows, and closes the menu.
+        /// </summary>
         public Task NavigateFromMenu(MenuItemType id)
         {
-            Detail = new NavigationPage(id switch
+            if (id != _shown)
             {
-                MenuItemType.Profile => new ProfilePage(),
-                MenuItemType.Rewards => new RewardListPage(),
-                MenuItemType.Sms => new SmsTopPage(),
-                MenuItemType.TeamMembers => new TeamMemberListPage(),
-                MenuItemType.AllCustomers => new CustomerExportPage(),
-                MenuItemType.Subscription => new SubscriptionPage(),
-                _ => (Page)new CustomerPage()
-            });
+                _shown = id;
+                Detail = new NavigationPage(id switch
+                {
+                    MenuItemType.Profile => new ProfilePage(),
+                    MenuItemType.Rewards => new RewardListPage(),
+                    MenuItemType.Sms => new SmsTopPage(),
+                    MenuItemType.TeamMembers => new TeamMemberListPage(),
+                    MenuItemType.AllCustomers => new CustomerExportPage(),
+                    MenuItemType.Subscription => new SubscriptionPage(),
+                    _ => (Page)new CustomerPage()
+                });
+            }
             IsPresented = false;
             return Task.CompletedTask;
         }
