@@ -52,11 +52,11 @@ namespace Xamarin.Forms.Platform.Android
                 navigation.Pushed += (s, e) => { navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault()?.SendDisappearing(); e.Page.SendAppearing(); };
                 navigation.Popped += (s, e) => { e.Page.SendDisappearing(); navigation.CurrentPage.SendAppearing(); };
             }
-            else if (page is MasterDetailPage master)
+            else if (page is FlyoutPage master)
             {
-                master.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(MasterDetailPage.Detail)) master.Detail?.SendDisappearing(); };
-                master.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(MasterDetailPage.Detail)) Show(master.Detail); };
-                Show(master.Master);
+                master.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(FlyoutPage.Detail)) master.Detail?.SendDisappearing(); };
+                master.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(FlyoutPage.Detail)) Show(master.Detail); };
+                Show(master.Flyout);
                 Show(master.Detail);
             }
             page?.SendAppearing();
