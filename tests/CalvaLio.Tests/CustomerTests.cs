@@ -59,7 +59,7 @@ static class CustomerKit
     public static async Task<T> Loaded<T>() where T : Page
     {
         var page = await WaitFor(() => Current as T);
-        await WaitFor(() => !Get<BusyScreen>(page, "BusyScreen").IsVisible);
+        await WaitFor(() => Droid.Loaded(page));
         return page;
     }
 

@@ -169,7 +169,25 @@ namespace CalvaLio.Tests
             Assert.Equal(0, response.Code);
             await Ui(() => { Xamarin.Forms.Application.Current.Properties["Email"] = emailOrUsername; return Xamarin.Forms.Application.Current.SavePropertiesAsync(); });
             await Launch(DataDir);
-            await WaitFor(() => Current is Pages.DashboardPages.CustomerPages.CustomerPage);
+            await WaitFor(() => Xamarin.Forms.Application.Current.MainPage is MasterDetailPage main
+                && ((NavigationPage)main.Detail).CurrentPage is Pages.DashboardPages.CustomerPages.CustomerPage home && Loaded(home));
+        }
+
+        /// <summary>
+        /// Whether the page is done loading: its busy screen, if it has one, is hidden again.
+        /// </summary>
+        public static bool Loaded(Page page) => Get<Controls.BusyScreen>(page, "BusyScreen")?.IsVisible != true;
+
+        /// <summary>
+        /// Taps the menu row of the item, as the user does, and gives its page once loaded.
+        /// </summary>
+        public static async Task<T> Open<T>(Models.MenuItemType item) where T : Page
+        {
+            var list = await Ui(() => Get<ListView>(((MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Master, "ListViewMenu"));
+            await TapRow(list, await Ui(() => list.ItemsSource.Cast<Models.HomeMenuItem>().First(m => m.Id == item)));
+            var page = await WaitFor(() => Current as T);
+            await WaitFor(() => Loaded(page));
+            return page;
         }
 
         public static Task<T> Ui<T>(Func<Task<T>> work)

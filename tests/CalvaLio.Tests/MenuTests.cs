@@ -27,11 +27,8 @@ namespace CalvaLio.Tests
             var token = await Backend.NewOwner(email);
             await Backend.Call(new HttpMethod("PATCH"), "/company", new { countryCode = "1", countryIsoCode = "us" }, token);
             await LaunchSignedIn(email);
-            await HomeLoaded();
             return (email, token);
         }
-
-        static Task HomeLoaded() => WaitFor(() => Current is CustomerPage home && !Get<BusyScreen>(home, "BusyScreen").IsVisible);
 
         static ListView Menu => Get<ListView>(((MainPage)Application.Current.MainPage).Master, "ListViewMenu");
 

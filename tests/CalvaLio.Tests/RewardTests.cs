@@ -24,20 +24,6 @@ namespace CalvaLio.Tests
             return (email, token);
         }
 
-        // Signs in and waits for Home to load the SMS settings and rewards.
-        public static async Task SignIn(string user, bool isSubuser = false)
-        {
-            await LaunchSignedIn(user, "Secret123", isSubuser);
-            await WaitFor(() => Current is CalvaLio.Pages.DashboardPages.CustomerPages.CustomerPage home && !Get<BusyScreen>(home, "BusyScreen").IsVisible);
-        }
-
-        public static async Task<T> Open<T>(MenuItemType type) where T : Page
-        {
-            var list = await Ui(() => Get<ListView>(((MainPage)Application.Current.MainPage).Master, "ListViewMenu"));
-            await TapRow(list, await Ui(() => list.ItemsSource.Cast<HomeMenuItem>().First(m => m.Id == type)));
-            return await WaitFor(() => Current as T);
-        }
-
         public static Element Header(Page page, string listName) => (Element)Get<ListView>(page, listName).Header;
     }
 
@@ -53,8 +39,8 @@ namespace CalvaLio.Tests
             var (email, token) = await OwnerKit.Owner();
             foreach (var (cost, description) in rewards)
                 await Backend.Call(HttpMethod.Post, "/rewards", new { cost, description }, token);
-            await OwnerKit.SignIn(email);
-            var page = await OwnerKit.Open<RewardListPage>(MenuItemType.Rewards);
+            await LaunchSignedIn(email);
+            var page = await Open<RewardListPage>(MenuItemType.Rewards);
             var list = await Ui(() => Get<ListView>(page, "RewardsListView"));
             await WaitFor(() => Rows(list) == string.Join(", ", rewards.Select(r => $"{r.Cost} {r.Description}")));
             return (page, list, token);

@@ -31,9 +31,9 @@ namespace CalvaLio.Tests
 
         static async Task<ProfilePage> OpenProfile(string user, bool isSubuser = false)
         {
-            await OwnerKit.SignIn(user, isSubuser);
-            var page = await OwnerKit.Open<ProfilePage>(MenuItemType.Profile);
-            await WaitFor(() => Label(page, "AccountTypeLabel") != null && !Get<BusyScreen>(page, "BusyScreen").IsVisible);
+            await LaunchSignedIn(user, isSubuser: isSubuser);
+            var page = await Open<ProfilePage>(MenuItemType.Profile);
+            await WaitFor(() => Label(page, "AccountTypeLabel") != null);
             return page;
         }
 
@@ -159,8 +159,8 @@ namespace CalvaLio.Tests
         public async Task TextingCountryIsChosenOrTurnedOffWhenNotFound()
         {
             var (email, token) = await OwnerKit.Owner();
-            await OwnerKit.SignIn(email);
-            var sms = await OwnerKit.Open<SmsTopPage>(MenuItemType.Sms);
+            await LaunchSignedIn(email);
+            var sms = await Open<SmsTopPage>(MenuItemType.Sms);
             await WaitFor(() => Label(sms, "CountryNameLabel") == "United States");
             async Task<SetCountryCodePage> Pick()
             {
@@ -182,7 +182,7 @@ namespace CalvaLio.Tests
             Assert.Equal("", await SmsSetting(token, "countryIsoCode"));
             // Home asks for the country only while none was ever chosen.
             await Launch(DataDir);
-            await WaitFor(() => Current is CustomerPage home && !Get<BusyScreen>(home, "BusyScreen").IsVisible);
+            await WaitFor(() => Current is CustomerPage home && Loaded(home));
         }
 
         [Theory]
@@ -195,8 +195,8 @@ namespace CalvaLio.Tests
         {
             var (email, token) = await OwnerKit.Owner();
             await Backend.Call(HttpMethod.Patch, "/company/welcomeText", new { welcomeText = "Hello", password = "Secret123" }, token);
-            await OwnerKit.SignIn(email);
-            var sms = await OwnerKit.Open<SmsTopPage>(MenuItemType.Sms);
+            await LaunchSignedIn(email);
+            var sms = await Open<SmsTopPage>(MenuItemType.Sms);
             await Tap(await Ui(() => Tree(OwnerKit.Header(sms, "PageListView")).OfType<Grid>().First(g => g.GestureRecognizers.Count > 0)));
             var page = await WaitFor(() => Current as WelcomeSmsPage);
             var editor = await WaitFor(() => Get<Editor>(page, "WelcomeSmsEntry") is { Text: "Hello" } e ? e : null);

@@ -15,17 +15,6 @@ namespace CalvaLio.Tests
 {
     public class SmsTests
     {
-        // Picks a menu row as the user's tap does and gives the page it opens.
-        internal static async Task<T> Open<T>(MenuItemType id) where T : Page
-        {
-            await Ui(() =>
-            {
-                var list = Get<ListView>(((MasterDetailPage)Application.Current.MainPage).Master, "ListViewMenu");
-                list.SelectedItem = list.ItemsSource.Cast<HomeMenuItem>().First(m => m.Id == id);
-            });
-            return await WaitFor(() => Current as T);
-        }
-
         // A verified owner whose texting country is set (so Home asks for none), signed in on a fresh start; gives the token.
         internal static async Task<string> SignedInShop(bool subscribed = false)
         {

@@ -37,7 +37,7 @@ namespace CalvaLio.Tests
         static async Task<(string token, SubscriptionPage page)> OpenAsOwner(bool subscribed = false)
         {
             var token = await SmsTests.SignedInShop(subscribed);
-            return (token, await SmsTests.Open<SubscriptionPage>(MenuItemType.Subscription));
+            return (token, await Open<SubscriptionPage>(MenuItemType.Subscription));
         }
 
         [Theory]
@@ -121,7 +121,7 @@ namespace CalvaLio.Tests
             await SmsTests.MarkPaid(purchase);
             await Launch(DataDir);
             await WaitFor(() => Application.Current.MainPage is MainPage);
-            page = await SmsTests.Open<SubscriptionPage>(MenuItemType.Subscription);
+            page = await Open<SubscriptionPage>(MenuItemType.Subscription);
             await Press(() => Footer(page), "SubscribeNow");
 
             await WaitFor(() => Visible(page, "AlreadySubscribedLayout"));

@@ -36,12 +36,12 @@ namespace CalvaLio.Tests
             var token = await SmsTests.SignedInShop();
             var username = NewUsername();
             await Backend.Call(HttpMethod.Post, "/subusers", new { Username = username, Name = "Ann Lee", Password = "Member123" }, token);
-            return (username, await SmsTests.Open<TeamMemberListPage>(MenuItemType.TeamMembers));
+            return (username, await Open<TeamMemberListPage>(MenuItemType.TeamMembers));
         }
 
         static async Task<NewTeamMemberPage> AddMember(string username, string name, string password)
         {
-            var list = await SmsTests.Open<TeamMemberListPage>(MenuItemType.TeamMembers);
+            var list = await Open<TeamMemberListPage>(MenuItemType.TeamMembers);
             await WaitFor(() => Get<Label>(list, "EmptyLabel").IsVisible);
             await Press(Get<Button>(list, "CreateButton"));
             var page = await WaitFor(() => Current as NewTeamMemberPage);
