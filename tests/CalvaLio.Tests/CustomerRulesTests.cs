@@ -25,7 +25,7 @@ public class CustomerRulesTests
     [InlineData(false, "5550002222", "A customer with this phone number already exists.")]
     public async Task FindAndAddTakeSixToTwentyDigitsOfAFreeNumber(bool find, string phone, string error)
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         await Add(token, "5550002222", "Taken");
         var home = await Home(email);
         Page page = find ? home : await AddPage(home, phone, "Cara");
@@ -43,7 +43,7 @@ public class CustomerRulesTests
     [InlineData("at", "555-1234567", "555-1234567")]
     public async Task PhoneEntryFollowsSavedFormatOrStaysAsTypedWithNone(string country, string typed, string shown)
     {
-        var home = await Home((await Owner(country)).Email);
+        var home = await Home((await Backend.NewShop(country)).Email);
         await TypeIn(home, "PhoneEntry", typed);
         Assert.Equal(shown, await Ui(() => Get<Entry>(home, "PhoneEntry").Text));
     }
@@ -51,7 +51,7 @@ public class CustomerRulesTests
     [Fact]
     public async Task ProfilePointsEntryTakesWholeNumbersAndKeepsBalanceWithinMaxPoints()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var phone = NewPhone();
         await Add(token, phone, "Ann", Constants.MaxPoints - 5);
         var profile = await Profile(await Home(email), phone);
@@ -72,7 +72,7 @@ public class CustomerRulesTests
     [InlineData(true)]
     public async Task MoreThan100000PointsInOneTransactionAreRefused(bool newCustomer)
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var phone = NewPhone();
         if (!newCustomer)
             await Add(token, phone, "Ann", 40);
@@ -88,7 +88,7 @@ public class CustomerRulesTests
     [Fact]
     public async Task CustomerPast100WithoutSubscriptionLeadsToSubscription()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         await Task.WhenAll(Enumerable.Range(0, 100).Select(i => Add(token, NewPhone(), "Guest")));
         var phone = NewPhone();
         var add = await AddPage(await Home(email), phone, "Extra");
@@ -102,7 +102,7 @@ public class CustomerRulesTests
     [Fact]
     public async Task WithoutCountryOwnerIsAskedForItAndTeamMemberCannotSendWelcomeText()
     {
-        var (email, token) = await Owner(null);
+        var (email, token) = await Backend.NewShop(null);
         var username = "till" + NewPhone();
         await Backend.Call(HttpMethod.Post, "/subusers", new { Username = username, Name = "Till", Password = "Secret123" }, token);
         await LaunchSignedIn(email);

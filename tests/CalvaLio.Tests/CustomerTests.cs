@@ -25,14 +25,6 @@ static class CustomerKit
 
     public static string Masked(string p) => $"({p[..3]}){p[3..6]}-{p[6..]}";
 
-    public static async Task<(string Email, string Token)> Owner(string iso = "us")
-    {
-        var email = Backend.NewEmail();
-        var token = await Backend.NewOwner(email);
-        await Backend.Call(HttpMethod.Patch, "/company", new { countryCode = "1", countryIsoCode = iso }, token);
-        return (email, token);
-    }
-
     public static Task<JObject> Add(string token, string phone, string name, ulong points = 0) =>
         Backend.Call(HttpMethod.Post, "/customer", new { phone, name, points }, token);
 
@@ -54,13 +46,6 @@ static class CustomerKit
     {
         await LaunchSignedIn(user, isSubuser: isSubuser);
         return await Loaded<CustomerPage>();
-    }
-
-    public static async Task<T> Loaded<T>() where T : Page
-    {
-        var page = await WaitFor(() => Current as T);
-        await WaitFor(() => Droid.Loaded(page));
-        return page;
     }
 
     public static async Task<CustomerProfilePage> Profile(CustomerPage home, string phone)
@@ -108,7 +93,7 @@ public class CustomerTests
     [Fact]
     public async Task FindOpensProfileOrOffersToAddMaskedUnknownNumber()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var phone = NewPhone();
         await Add(token, phone, "Ann", 40);
         var home = await Home(email);
@@ -130,7 +115,7 @@ public class CustomerTests
     [Fact]
     public async Task SearchFindsByNameOrPartOfPhoneWithPaging()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         for (var i = 0; i < 21; i++)
             await Add(token, NewPhone(), "Ann " + i);
         var bob = NewPhone();
@@ -161,7 +146,7 @@ public class CustomerTests
     [Fact]
     public async Task NewCustomerGetsOpeningPointsAndWelcomeText()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var home = await Home(email);
         var phone = NewPhone();
         var add = await AddPage(home, phone, "Cara");
@@ -180,7 +165,7 @@ public class CustomerTests
     [Fact]
     public async Task ProfileAddsPointsRedeemsAffordableRewardSavesNotes()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var phone = NewPhone();
         await Add(token, phone, "Ann", 40);
         await Change(token, "earned", 40, phone, "Ann");
@@ -214,7 +199,7 @@ public class CustomerTests
     [Fact]
     public async Task ProfileRenamesChangesPhoneDeletesAfterTypingDelete()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var phone = NewPhone();
         await Add(token, phone, "Ann", 12);
         var home = await Home(email);
@@ -246,7 +231,7 @@ public class CustomerTests
     [Fact]
     public async Task TransactionsPageThroughChangesPhoneOpensProfileOrSaysGone()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         var (ann, bob) = (NewPhone(), NewPhone());
         await Backend.Call(HttpMethod.Delete, "/customer/" + (await Add(token, ann, "Ann"))["id"], null, token);
         await Add(token, bob, "Bob");
@@ -272,7 +257,7 @@ public class CustomerTests
     [Fact]
     public async Task AllCustomersListsWithPagingAndRefreshAndMailsCsv()
     {
-        var (email, token) = await Owner();
+        var (email, token) = await Backend.NewShop();
         await Home(email);
         var menu = Get<ListView>(((MainPage)Application.Current.MainPage).Master, "ListViewMenu");
         await TapRow(menu, await Ui(() => Rows<HomeMenuItem>(menu).First(m => m.Id == MenuItemType.AllCustomers)));

@@ -103,6 +103,19 @@ namespace CalvaLio.Tests
             return (string)(await Call(HttpMethod.Post, "/login", new { EmailOrUsername = email, Password = password }))["token"];
         }
 
+        /// <summary>
+        /// A verified owner with a fresh email whose texting country is set (none when iso is
+        /// null), so Home asks for none; gives its email and token.
+        /// </summary>
+        public static async Task<(string Email, string Token)> NewShop(string iso = "us")
+        {
+            var email = NewEmail();
+            var token = await NewOwner(email);
+            if (iso != null)
+                await Call(HttpMethod.Patch, "/company", new { countryCode = "1", countryIsoCode = iso }, token);
+            return (email, token);
+        }
+
         static int s_emails;
 
         public static string NewEmail() => $"owner{Interlocked.Increment(ref s_emails)}.{Guid.NewGuid():N}@shop.test";
@@ -185,6 +198,14 @@ namespace CalvaLio.Tests
         {
             var list = await Ui(() => Get<ListView>(((MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Master, "ListViewMenu"));
             await TapRow(list, await Ui(() => list.ItemsSource.Cast<Models.HomeMenuItem>().First(m => m.Id == item)));
+            return await Loaded<T>();
+        }
+
+        /// <summary>
+        /// Waits for a page of type T to show and finish loading, and gives it.
+        /// </summary>
+        public static async Task<T> Loaded<T>() where T : Page
+        {
             var page = await WaitFor(() => Current as T);
             await WaitFor(() => Loaded(page));
             return page;
@@ -227,7 +248,12 @@ namespace CalvaLio.Tests
             }
         }
 
-        public static Task<T> WaitFor<T>(Func<T> value) where T : class => WaitFor(() => value() != null).ContinueWith(t => { t.Wait(); return Ui(value); }).Unwrap();
+        public static async Task<T> WaitFor<T>(Func<T> value) where T : class
+        {
+            T found = null;
+            await WaitFor(() => (found = value()) != null);
+            return found;
+        }
 
         /// <summary>
         /// The page the user sees: the top modal page, else the main page, through navigation

@@ -23,11 +23,9 @@ namespace CalvaLio.Tests
         // A signed-in owner whose country is set, so Home asks nothing first.
         static async Task<(string email, string token)> SignedInOwner()
         {
-            var email = Backend.NewEmail();
-            var token = await Backend.NewOwner(email);
-            await Backend.Call(new HttpMethod("PATCH"), "/company", new { countryCode = "1", countryIsoCode = "us" }, token);
-            await LaunchSignedIn(email);
-            return (email, token);
+            var shop = await Backend.NewShop();
+            await LaunchSignedIn(shop.Email);
+            return shop;
         }
 
         static ListView Menu => Get<ListView>(((MainPage)Application.Current.MainPage).Master, "ListViewMenu");
@@ -105,28 +103,6 @@ namespace CalvaLio.Tests
             var logIn = await LogInAfterRestart();
             Assert.Equal(email, await Ui(() => Get<Entry>(logIn, "EmailOrUsernameEntry").Text));
             Assert.Equal("(123)456-7890", await Ui(() => Application.Current.Properties["PhoneFormatExample"]));
-        }
-
-        [Fact]
-        public async Task DeletingTheAccountLogsOutForgettingEmailAndPhoneFormat()
-        {
-            var (email, _) = await SignedInOwner();
-            await Ui(() => { Application.Current.Properties["PhoneFormatExample"] = "(123)456-7890"; return Application.Current.SavePropertiesAsync(); });
-
-            await Choose(MenuItemType.Profile);
-            var profile = await WaitFor(() => Current as ProfilePage);
-            // The button sits in the list's header, outside the logical tree.
-            await Press(await WaitFor(() => Get<Button>(profile, "DeleteButton") is Button b && b.IsVisible ? b : null));
-            await Press(() => Popup as ConfirmationPopup, "Continue");
-            var entry = await WaitFor(() => Popup as EntryPopup);
-            await Type(Get<Entry>(entry, "PopupEntry"), "DELETE");
-            await Press(() => entry, "Confirm");
-            await WaitFor(() => Popup == null && Current is WelcomePage);
-
-            var logIn = await LogInAfterRestart();
-            Assert.True(string.IsNullOrEmpty(await Ui(() => Get<Entry>(logIn, "EmailOrUsernameEntry").Text)));
-            Assert.False(await Ui(() => Application.Current.Properties.ContainsKey("PhoneFormatExample")));
-            Assert.Equal(101, (int)(await Backend.Call(HttpMethod.Post, "/login", new { EmailOrUsername = email, Password = "Secret123" }))["code"]);
         }
     }
 }

@@ -13,20 +13,6 @@ using static CalvaLio.Tests.Droid;
 
 namespace CalvaLio.Tests
 {
-    static class OwnerKit
-    {
-        // An owner whose texting country is set, so no country picker opens at start.
-        public static async Task<(string Email, string Token)> Owner()
-        {
-            var email = Backend.NewEmail();
-            var token = await Backend.NewOwner(email);
-            await Backend.Call(HttpMethod.Patch, "/company", new { countryCode = "1", countryIsoCode = "us" }, token);
-            return (email, token);
-        }
-
-        public static Element Header(Page page, string listName) => (Element)Get<ListView>(page, listName).Header;
-    }
-
     public class RewardTests
     {
         static string Rows(ListView list) => string.Join(", ", list.ItemsSource.Cast<RewardModel>().Select(r => $"{r.Cost} {r.Description}"));
@@ -36,7 +22,7 @@ namespace CalvaLio.Tests
 
         static async Task<(RewardListPage Page, ListView List, string Token)> OpenRewards(params (int Cost, string Description)[] rewards)
         {
-            var (email, token) = await OwnerKit.Owner();
+            var (email, token) = await Backend.NewShop();
             foreach (var (cost, description) in rewards)
                 await Backend.Call(HttpMethod.Post, "/rewards", new { cost, description }, token);
             await LaunchSignedIn(email);
@@ -48,7 +34,7 @@ namespace CalvaLio.Tests
 
         static async Task<DefineRewardPage> Add(RewardListPage page, string description, string cost)
         {
-            await Press(() => OwnerKit.Header(page, "RewardsListView"), "AddAReward");
+            await Press(() => page, "AddAReward");
             var define = await WaitFor(() => Current as DefineRewardPage);
             await Type(Get<Entry>(define, "DescriptionEntry"), description);
             await Type(Get<Entry>(define, "CostEntry"), cost);

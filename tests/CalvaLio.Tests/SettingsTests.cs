@@ -39,13 +39,13 @@ namespace CalvaLio.Tests
 
         static async Task<T> PressInProfile<T>(ProfilePage page, string key, Func<T> shown) where T : class
         {
-            await Press(() => OwnerKit.Header(page, "CompanyListView"), key);
+            await Press(() => page, key);
             return await WaitFor(shown);
         }
 
         static async Task<(ProfilePage, string, string)> OwnerWithPoints(int earned, int redeemed)
         {
-            var (email, token) = await OwnerKit.Owner();
+            var (email, token) = await Backend.NewShop();
             await Backend.Call(HttpMethod.Post, "/customer", new { phone = "5551234567", name = "Ann", points = 0 }, token);
             foreach (var (type, points) in new[] { ("earned", earned), ("redeemed", redeemed) })
                 await Backend.Call(HttpMethod.Post, "/analytic?type=" + type, new { points, phone = "5551234567", name = "Ann" }, token);
@@ -82,10 +82,12 @@ namespace CalvaLio.Tests
         }
 
         [Fact]
-        public async Task DeletingTheAccountNeedsDeleteTypedAndForgetsTheEmail()
+        public async Task DeletingTheAccountNeedsDeleteTypedAndForgetsEmailAndPhoneFormat()
         {
-            var (email, _) = await OwnerKit.Owner();
-            await PressInProfile(await OpenProfile(email), "DeleteAccount", () => Popup as ConfirmationPopup);
+            var (email, _) = await Backend.NewShop();
+            var profile = await OpenProfile(email);
+            await Ui(() => { Application.Current.Properties["PhoneFormatExample"] = "(123)456-7890"; return Application.Current.SavePropertiesAsync(); });
+            await PressInProfile(profile, "DeleteAccount", () => Popup as ConfirmationPopup);
             await Press(() => Popup, "Continue");
             var confirm = await WaitFor(() => Popup as EntryPopup);
             await Type(Get<Entry>(confirm, "PopupEntry"), "delete");
@@ -95,6 +97,7 @@ namespace CalvaLio.Tests
 
             await WaitFor(() => Current is WelcomePage);
             Assert.Null(await Ui(() => Props("Email")));
+            Assert.Null(await Ui(() => Props("PhoneFormatExample")));
             Assert.Equal(101, await LogIn("/login", new { EmailOrUsername = email, Password = "Secret123" }));
         }
 
@@ -105,7 +108,7 @@ namespace CalvaLio.Tests
         [InlineData("   ", null, "", "5551234567")]
         public async Task PhoneFormatIsCheckedSavedOnTheDeviceAndMasksEntriesAnew(string typed, string error, string saved, string masked)
         {
-            var (email, _) = await OwnerKit.Owner();
+            var (email, _) = await Backend.NewShop();
             var page = await OpenProfile(email);
             var format = await PressInProfile(page, "ChangePhoneFormat", () => Current as ChangePhoneFormatPage);
             Assert.Equal("(123)456-7890-0000", await Ui(() => Get<Entry>(format, "PhoneFormatEntry").Text));
@@ -126,7 +129,7 @@ namespace CalvaLio.Tests
         [Fact]
         public async Task OwnerChangesPasswordWithTheMailedCode()
         {
-            var (email, _) = await OwnerKit.Owner();
+            var (email, _) = await Backend.NewShop();
             var page = await OpenProfile(email);
             var change = await PressInProfile(page, "ChangePassword", () => Current as ChangePasswordPage);
             await Press(() => change, "SendEmail");
@@ -143,7 +146,7 @@ namespace CalvaLio.Tests
         public async Task TeamMemberSeesOwnAccountAndChangesOwnPasswordInAPopup()
         {
             var username = "barista" + Guid.NewGuid().ToString("N")[..8];
-            await Backend.Call(HttpMethod.Post, "/subusers", new { Username = username, Name = "Bo", Password = "Secret123" }, (await OwnerKit.Owner()).Token);
+            await Backend.Call(HttpMethod.Post, "/subusers", new { Username = username, Name = "Bo", Password = "Secret123" }, (await Backend.NewShop()).Token);
             var page = await OpenProfile(username, isSubuser: true);
             Assert.Equal($"{username}|Team member account", await Ui(() => Label(page, "EmailOrUsernameLabel") + "|" + Label(page, "AccountTypeLabel")));
             Assert.False(await Ui(() => Get<Button>(page, "EditNameButton").IsVisible || Get<Label>(page, "JoinDateLabel").IsVisible || Get<Button>(page, "DeleteButton").IsVisible));
@@ -158,13 +161,13 @@ namespace CalvaLio.Tests
         [Fact]
         public async Task TextingCountryIsChosenOrTurnedOffWhenNotFound()
         {
-            var (email, token) = await OwnerKit.Owner();
+            var (email, token) = await Backend.NewShop();
             await LaunchSignedIn(email);
             var sms = await Open<SmsTopPage>(MenuItemType.Sms);
             await WaitFor(() => Label(sms, "CountryNameLabel") == "United States");
             async Task<SetCountryCodePage> Pick()
             {
-                await Press(() => OwnerKit.Header(sms, "PageListView"), "\uf304");
+                await Press(() => sms, "\uf304");
                 return await WaitFor(() => Current as SetCountryCodePage);
             }
 
@@ -193,11 +196,11 @@ namespace CalvaLio.Tests
         [InlineData("Show this text at the till to get your first coffee free. Valid for one visit within thirty days of joining. Thank you for choosing us!!", null, "TextMessageTooLong")]
         public async Task WelcomeTextIsCheckedAndSavedWithThePassword(string text, string password, string error)
         {
-            var (email, token) = await OwnerKit.Owner();
+            var (email, token) = await Backend.NewShop();
             await Backend.Call(HttpMethod.Patch, "/company/welcomeText", new { welcomeText = "Hello", password = "Secret123" }, token);
             await LaunchSignedIn(email);
             var sms = await Open<SmsTopPage>(MenuItemType.Sms);
-            await Tap(await Ui(() => Tree(OwnerKit.Header(sms, "PageListView")).OfType<Grid>().First(g => g.GestureRecognizers.Count > 0)));
+            await Tap(await Ui(() => Tree(Get<ListView>(sms, "PageListView").HeaderElement).OfType<Grid>().First(g => g.GestureRecognizers.Count > 0)));
             var page = await WaitFor(() => Current as WelcomeSmsPage);
             var editor = await WaitFor(() => Get<Editor>(page, "WelcomeSmsEntry") is { Text: "Hello" } e ? e : null);
             await Type(editor, text);

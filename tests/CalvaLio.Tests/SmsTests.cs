@@ -15,12 +15,10 @@ namespace CalvaLio.Tests
 {
     public class SmsTests
     {
-        // A verified owner whose texting country is set (so Home asks for none), signed in on a fresh start; gives the token.
+        // A shop (Backend.NewShop), signed in on a fresh start; gives the token.
         internal static async Task<string> SignedInShop(bool subscribed = false)
         {
-            var email = Backend.NewEmail();
-            var token = await Backend.NewOwner(email);
-            await Backend.Call(new HttpMethod("PATCH"), "/company", new { countryCode = "1", countryIsoCode = "us" }, token);
+            var (email, token) = await Backend.NewShop();
             if (subscribed)
                 await Subscribe(token);
             await LaunchSignedIn(email);

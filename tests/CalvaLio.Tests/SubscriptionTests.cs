@@ -28,8 +28,6 @@ namespace CalvaLio.Tests
             AndroidExtras = { LocalizedIntroductoryPrice = introductoryPrice },
         });
 
-        static Element Footer(Page page) => Get<ListView>(page, "SubscriptionListView").FooterElement;
-
         static bool Visible(Page page, string name) => IsShown(Get<VisualElement>(page, name));
 
         static async Task<bool> IsActive(string token) => (bool)(await Backend.Call(HttpMethod.Get, "/subscription", null, token))["isActive"];
@@ -53,7 +51,7 @@ namespace CalvaLio.Tests
             Assert.Equal(price, await Ui(() => Get<Label>(page, "PriceLabel").Text));
             Assert.Equal(introductoryPrice != null, await Ui(() => Visible(page, "StrikeThroughPriceLabel") && Visible(page, "PromotionalPeriodLabel")));
 
-            await Press(() => Footer(page), "ViewTermsOfServiceAndPrivacyPolicy");
+            await Press(() => page, "ViewTermsOfServiceAndPrivacyPolicy");
             await WaitFor(() => Current is TermsPage);
         }
 
@@ -62,7 +60,7 @@ namespace CalvaLio.Tests
         {
             var (_, page) = await OpenAsOwner();
 
-            await WaitFor(() => Shows(Footer(page), "Could not get information of product ID 'completeplan_01'"));
+            await WaitFor(() => Shows(page, "Could not get information of product ID 'completeplan_01'"));
             Assert.False(await Ui(() => Visible(page, "UpgradeButton")));
         }
 
@@ -80,7 +78,7 @@ namespace CalvaLio.Tests
             Console.SetOut(output);
             try
             {
-                await Press(() => Footer(page), "CancelSubscription");
+                await Press(() => page, "CancelSubscription");
                 await Press(() => Popup as ConfirmationPopup, "Proceed");
                 await WaitFor(() => output.ToString().Contains("Browser.OpenAsync: https://play.google.com/store/account/subscriptions?package=com.calvalio.app&sku=completeplan_01"));
             }
@@ -96,9 +94,9 @@ namespace CalvaLio.Tests
             Stock();
             var (token, page) = await OpenAsOwner();
 
-            await Press(() => Footer(page), "SubscribeNow");
+            await Press(() => page, "SubscribeNow");
 
-            await WaitFor(() => Shows(Footer(page), "Unable to process purchase.") && Get<Button>(page, "UpgradeButton").IsEnabled);
+            await WaitFor(() => Shows(page, "Unable to process purchase.") && Get<Button>(page, "UpgradeButton").IsEnabled);
             Assert.False(await IsActive(token));
             Assert.False(await Ui(() => Application.Current.Properties.ContainsKey("PurchaseToken")));
         }
@@ -111,8 +109,8 @@ namespace CalvaLio.Tests
             InAppBillingStore.PurchaseToken = purchase;
             var (token, page) = await OpenAsOwner();
 
-            await Press(() => Footer(page), "SubscribeNow");
-            await WaitFor(() => Shows(Footer(page), Utility.Translate("Code502")));
+            await Press(() => page, "SubscribeNow");
+            await WaitFor(() => Shows(page, Utility.Translate("Code502")));
             Assert.Equal(purchase, await Ui(() => Application.Current.Properties["PurchaseToken"]));
             Assert.False(await IsActive(token));
 
@@ -122,7 +120,7 @@ namespace CalvaLio.Tests
             await Launch(DataDir);
             await WaitFor(() => Application.Current.MainPage is MainPage);
             page = await Open<SubscriptionPage>(MenuItemType.Subscription);
-            await Press(() => Footer(page), "SubscribeNow");
+            await Press(() => page, "SubscribeNow");
 
             await WaitFor(() => Visible(page, "AlreadySubscribedLayout"));
             Assert.Null(await Ui(() => Application.Current.Properties["PurchaseToken"]));

@@ -31,7 +31,6 @@ namespace Android.Content.PM
 
     public class PackageInfo
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
     }
@@ -40,7 +39,6 @@ namespace Android.Content.PM
     {
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo
         {
-            PackageName = packageName,
             VersionName = Manifest.AndroidAttribute("versionName"),
             VersionCode = int.Parse(Manifest.AndroidAttribute("versionCode")),
         };

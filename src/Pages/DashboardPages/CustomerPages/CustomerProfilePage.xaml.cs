@@ -76,14 +76,21 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
             NoRewardLabel.IsVisible = rewards.Count == 0;
         }
 
-        async Task Load()
+        /// <summary>
+        /// Loads the first page of the history anew, or with nextPage the page after the last one.
+        /// </summary>
+        async Task Load(bool nextPage = false)
         {
-            _page = 1;
             _isLoading = true;
-            ServiceResponse response = await AnalyticServices.GetCustomerTransactions(_phone, _page);
+            int page = nextPage ? _page + 1 : 1;
+            ServiceResponse response = await AnalyticServices.GetCustomerTransactions(_phone, page);
             if (response.Code == 0)
             {
-                _history.Clear();
+                _page = page;
+                if (!nextPage)
+                {
+                    _history.Clear();
+                }
                 foreach (var transaction in (List<CustomerTransactionModel>)response.Content)
                 {
                     _history.Add(transaction);
@@ -96,21 +103,10 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
         async void HistoryListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             // The next page is asked for when the last loaded row comes into view.
-            if (_isLoading || _history.Count == 0 || e.Item != _history.Last())
+            if (!_isLoading && _history.Count > 0 && e.Item == _history.Last())
             {
-                return;
+                await Load(true);
             }
-            _page++;
-            _isLoading = true;
-            ServiceResponse response = await AnalyticServices.GetCustomerTransactions(_phone, _page);
-            if (response.Code == 0)
-            {
-                foreach (var transaction in (List<CustomerTransactionModel>)response.Content)
-                {
-                    _history.Add(transaction);
-                }
-            }
-            _isLoading = false;
         }
 
         async void AddPoints_Clicked(object sender, EventArgs e)
