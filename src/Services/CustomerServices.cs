@@ -242,8 +242,8 @@ namespace CalvaLio.Services
 				using (var client = new AuthorizedHttpClient())
 				{
 		
-					// The name, phone and page are placed into the query exactly as given.
-					var GetCustomersUri = new Uri($"{Constants.ServerRoot}/customers/search?name={name}&phone={phone}&page={page}");
+					// The name and phone are escaped for the query.
+					var GetCustomersUri = new Uri($"{Constants.ServerRoot}/customers/search?name={Uri.EscapeDataString(name ?? "")}&phone={Uri.EscapeDataString(phone)}&page={page}");
 					var getResponse = await client.GetAsync(GetCustomersUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 

@@ -1,5 +1,5 @@
-// Stand-in for Plugin.InAppBilling (app store billing). There is no store here: it lists no product and
-// no purchase completes. Only a test may stock it, through InAppBillingStore.
+// Stand-in for Plugin.InAppBilling (app store billing). There is no store here: it offers each product asked
+// for, plainly (its id as name, no price), and no purchase completes. Only a test may stock it, through InAppBillingStore.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,7 +55,7 @@ namespace Plugin.InAppBilling
     public static class InAppBillingStore
     {
         public static List<InAppBillingProduct> Products { get; } = new List<InAppBillingProduct>();
-        // Null: a purchase does not complete (the store answers as when the buyer does not pay).
+        // Empty: each product asked for is offered plainly. Null: a purchase does not complete (the store answers as when the buyer does not pay).
         public static string PurchaseToken { get; set; }
     }
 
@@ -66,7 +66,9 @@ namespace Plugin.InAppBilling
         public Task DisconnectAsync() => Task.CompletedTask;
 
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-            Task.FromResult<IEnumerable<InAppBillingProduct>>(InAppBillingStore.Products.Where(p => productIds.Contains(p.ProductId)).ToList());
+            Task.FromResult<IEnumerable<InAppBillingProduct>>(InAppBillingStore.Products.Count == 0
+                ? productIds.Select(id => new InAppBillingProduct { ProductId = id, Name = id }).ToList()
+                : InAppBillingStore.Products.Where(p => productIds.Contains(p.ProductId)).ToList());
 
         public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null)
         {

@@ -59,7 +59,7 @@ object Handle(HttpRequest r, string path, JsonObject b)
 			string? email = S(b, "Email")?.Trim(), name = S(b, "Name")?.Trim(), pw = S(b, "Password");
 			if (Blank(email) || !email!.Contains('@') || Blank(name) || Blank(pw)) return C(1);
 			if (users.Any(u => !u.IsSub && Same(u.Email, email))) return C(102);
-			var co = new Company { Id = nextId++, Name = name!, Joined = now };
+			var co = new Company { Id = nextId++, Name = name!, Joined = now, WelcomeText = $"Welcome to {name}!" };
 			var owner = new User { Id = nextId++, CompanyId = co.Id, Email = email, Name = name!, Password = pw! };
 			companies.Add(co);
 			users.Add(owner);
@@ -154,8 +154,8 @@ object Handle(HttpRequest r, string path, JsonObject b)
 			if (mine.Count() >= FreeCustomers && !active) return C(501);
 			var cu = new Customer { Id = nextId++, CompanyId = cid, Phone = phone, Name = S(b, "name")?.Trim() ?? "", Points = points, Notes = S(b, "notes") ?? "", Joined = now };
 			customers.Add(cu);
-			if (B(b, "isSendWelcomeText") && !Blank(company.CountryCode))
-				Sms(company, phone, Blank(company.WelcomeText) ? $"Welcome to {company.Name}! You have {points} points." : company.WelcomeText!);
+			if (B(b, "isSendWelcomeText") && !Blank(company.CountryCode) && !Blank(company.WelcomeText))
+				Sms(company, phone, company.WelcomeText!);
 			return new { code = 0, id = cu.Id };
 		}
 		case "GET /customer":

@@ -120,6 +120,7 @@ public class CustomerTests
             await Add(token, NewPhone(), "Ann " + i);
         var bob = NewPhone();
         await Add(token, bob, "Bob");
+        await Add(token, NewPhone(), "Tom & Jo");
         var home = await Home(email);
 
         await Press(() => home, "AdvancedSearch");
@@ -133,6 +134,10 @@ public class CustomerTests
         await WaitFor(() => Rows<object>(list).Count == 20);
         await ScrollToEnd(list);
         await WaitFor(() => Rows<object>(list).Count == 21);
+
+        await TypeIn(search, "NameEntry", "& Jo");
+        await Press(() => search, "Search");
+        await WaitFor(() => Rows<CustomerModel>(list) is var found && found.Count == 1 && found[0].Name == "Tom & Jo");
 
         await TypeIn(search, "NameEntry", "");
         await TypeIn(search, "PhoneEntry", bob[2..]);
@@ -157,7 +162,7 @@ public class CustomerTests
 
         Assert.Equal($"{Masked(phone)} \"Cara\" was added with 50 ★ and was sent the welcome text.", await Said("Customer Added"));
         await WaitFor(() => Current == home && Get<Entry>(home, "PhoneEntry").Text == Masked(phone));
-        Assert.Equal("Welcome to Corner Cafe! You have 50 points.", Backend.WaitForOutbox($"=== SMS to \\+1{phone}\\n(.*)"));
+        Assert.Equal("Welcome to Corner Cafe!", Backend.WaitForOutbox($"=== SMS to \\+1{phone}\\n(.*)"));
         var customer = await Fetch(token, phone, c => (ulong)c["earned"] == 50);
         Assert.Equal(("Cara", 50UL, 50UL), ((string)customer["name"], (ulong)customer["points"], (ulong)customer["earned"]));
     }

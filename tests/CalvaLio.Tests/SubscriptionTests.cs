@@ -22,9 +22,9 @@ namespace CalvaLio.Tests
             InAppBillingStore.PurchaseToken = null;
         }
 
-        static void Stock(string introductoryPrice = null) => InAppBillingStore.Products.Add(new InAppBillingProduct
+        static void Stock(string introductoryPrice = null, string productId = "completeplan_01") => InAppBillingStore.Products.Add(new InAppBillingProduct
         {
-            ProductId = "completeplan_01", Name = "Complete plan", LocalizedPrice = "€9.99", CurrencyCode = "EUR",
+            ProductId = productId, Name = "Complete plan", LocalizedPrice = "€9.99", CurrencyCode = "EUR",
             AndroidExtras = { LocalizedIntroductoryPrice = introductoryPrice },
         });
 
@@ -58,6 +58,7 @@ namespace CalvaLio.Tests
         [Fact]
         public async Task StoreWithoutThePlanShowsAnError()
         {
+            Stock(productId: "otherplan_01");
             var (_, page) = await OpenAsOwner();
 
             await WaitFor(() => Shows(page, "Could not get information of product ID 'completeplan_01'"));
@@ -71,7 +72,7 @@ namespace CalvaLio.Tests
             var (_, page) = await OpenAsOwner(subscribed: true);
 
             await WaitFor(() => Visible(page, "AlreadySubscribedLayout"));
-            Assert.Equal("Next billing date: " + DateTime.UtcNow.AddMonths(1).ToShortDateString(), await Ui(() => Get<Label>(page, "NextBillingDateLabel").Text));
+            Assert.Equal("Next billing date: " + DateTime.UtcNow.AddMonths(1).ToLocalTime().ToShortDateString(), await Ui(() => Get<Label>(page, "NextBillingDateLabel").Text));
 
             var output = new StringWriter();
             var console = Console.Out;
@@ -91,7 +92,6 @@ namespace CalvaLio.Tests
         [Fact]
         public async Task SubscribeWhenTheStoreIsNotPaidShowsErrorAndStaysInactive()
         {
-            Stock();
             var (token, page) = await OpenAsOwner();
 
             await Press(() => page, "SubscribeNow");

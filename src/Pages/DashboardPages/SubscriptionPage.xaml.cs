@@ -87,12 +87,9 @@ namespace CalvaLio.Pages.DashboardPages
                             AlreadySubscribedLayout.IsVisible = true;
                             SubscriptionNeededLayout.IsVisible = false;
 
-                            // The epoch is built as Local rather than Utc, so the millisecond
-                            // count is added to local midnight and the date is shown without any
-                            // time-zone conversion; a count of 86400000 yields 2 January 1970.
-                            DateTime utcTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local);
+                            DateTime utcTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                             utcTime = utcTime.AddMilliseconds((double)response.Content.expireEpoch);
-                            var date = utcTime.ToShortDateString();
+                            var date = utcTime.ToLocalTime().ToShortDateString();
 
                             SubscribedDescriptionLabel.Text = Utility.Translate("AlreadySubscribed");
                             NextBillingDateLabel.Text = Utility.Translate("NextBillingDate").Replace("<ExpireDate>", date);
