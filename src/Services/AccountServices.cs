@@ -116,7 +116,7 @@ namespace CalvaLio.Services
 		}
 
 		/// <summary>
-		/// Plain HttpClient, so no access token is sent with this request.
+		/// Sent with the signed-in user's access token, which tells the backend whose password it is.
 		/// </summary>
 		public static async Task<ServiceResponse> UpdatePassword(string password)
         {
@@ -124,7 +124,7 @@ namespace CalvaLio.Services
 
 			try
 			{
-				using (HttpClient client = new HttpClient())
+				using (AuthorizedHttpClient client = new AuthorizedHttpClient())
 				{
 					var content = new
 					{

@@ -136,9 +136,9 @@ namespace CalvaLio.Services
 			{
 				using (var client = new AuthorizedHttpClient())
 				{
-					// Phone is inserted unescaped, so characters such as '+' or '&' reach the
-					// server as URL syntax.
-					var url = new Uri($"{Constants.ServerRoot}/transactions?page={page}&phone={phone}");
+					// Phone is escaped, so characters such as '+' or '&' reach the server as part of
+					// the number.
+					var url = new Uri($"{Constants.ServerRoot}/transactions?page={page}&phone={Uri.EscapeDataString(phone)}");
 					var response = await client.GetAsync(url);
 					var responseContent = await response.Content.ReadAsStringAsync();
 					dynamic des = Newtonsoft.Json.JsonConvert.DeserializeObject(responseContent);

@@ -71,8 +71,8 @@ namespace CalvaLio.Services
 				using (var client = new AuthorizedHttpClient())
 				{
 		
-					// The phone is appended to the query exactly as given.
-					var AddCustomerUri = new Uri($"{Constants.ServerRoot}/customer?phone=" + phone);
+					// The phone is escaped for the query, so a leading '+' stays a plus.
+					var AddCustomerUri = new Uri($"{Constants.ServerRoot}/customer?phone=" + Uri.EscapeDataString(phone));
 					var getResponse = await client.GetAsync(AddCustomerUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -74,6 +76,23 @@ static class CustomerKit
 
     public static Task ScrollToEnd(ListView list) => Ui(() => list.SendCellAppearing(CellOf(list, Rows<object>(list).Last())));
 
+    // Scrolls to the end while every request fails, as with no network, and waits for the page's
+    // request to end.
+    public static async Task ScrollToEndOffline(Page page, ListView list)
+    {
+        var proxy = HttpClient.DefaultProxy;
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
+        try
+        {
+            await ScrollToEnd(list);
+            await WaitFor(() => !(bool)page.GetType().GetField("_isLoading", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
+        }
+        finally
+        {
+            HttpClient.DefaultProxy = proxy;
+        }
+    }
+
     public static async Task TapPhone(ListView list, object row) =>
         await Tap(await Ui(() => Tree(((ViewCell)CellOf(list, row)).View).OfType<Label>().First(l => l.GestureRecognizers.Count > 0)));
 
@@ -132,8 +151,10 @@ public class CustomerTests
         await TypeIn(search, "NameEntry", "ann");
         await Press(() => search, "Search");
         await WaitFor(() => Rows<object>(list).Count == 20);
+        await ScrollToEndOffline(search, list);
+        await TypeIn(search, "NameEntry", "bob");
         await ScrollToEnd(list);
-        await WaitFor(() => Rows<object>(list).Count == 21);
+        await WaitFor(() => Rows<CustomerModel>(list) is var rows && rows.Count == 21 && rows[20].Name.StartsWith("Ann"));
 
         await TypeIn(search, "NameEntry", "& Jo");
         await Press(() => search, "Search");
@@ -246,9 +267,11 @@ public class CustomerTests
         var home = await Home(email);
 
         await Press(() => home, "ViewHistory");
-        var list = Get<ListView>(await WaitFor(() => Current as TransactionsPage), "TransactionsListView");
+        var transactions = await WaitFor(() => Current as TransactionsPage);
+        var list = Get<ListView>(transactions, "TransactionsListView");
         var first = await WaitFor(() => Rows<TransactionModel>(list) is var rows && rows.Count == 20 ? rows[0] : null);
         Assert.Equal(("Bob", "-5", email), (first.Name, first.Change, first.AdjustedBy));
+        await ScrollToEndOffline(transactions, list);
         await ScrollToEnd(list);
         await WaitFor(() => Rows<object>(list).Count == 21);
 
@@ -276,6 +299,7 @@ public class CustomerTests
         var list = Get<ListView>(page, "CustomersListView");
         await Ui(() => ((IListViewController)list).SendRefreshing());
         await WaitFor(() => Rows<CustomerModel>(list) is var rows && rows.Count == 20 && rows[0].Phone == phones[20]);
+        await ScrollToEndOffline(page, list);
         await ScrollToEnd(list);
         await WaitFor(() => Rows<object>(list).Count == 21);
 

@@ -160,8 +160,8 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
             // appearing requests page 2.
             if ((e.Item as CustomerModel).Id == _customers.Last().Id)
             {
-                // The page counter advances even if the request fails, so a failed page is skipped
-                // on the next scroll.
+                // The page counter advances before the request and goes back if it fails, so a
+                // failed page is asked for again on the next scroll.
                 this._page++;
                 this._isLoading = true;
                 var serviceResponse = await CustomerServices.GetCustomers(this._page);
@@ -173,6 +173,10 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
                     {
                         this._customers.Add(item);
                     }
+                }
+                else
+                {
+                    this._page--;
                 }
 
                 this._isLoading = false;

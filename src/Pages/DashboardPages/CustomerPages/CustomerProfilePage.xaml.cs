@@ -265,7 +265,7 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
             ulong cap = Constants.MaxPoints - _points;
             if (double.TryParse(PointsEntry.Text, out var val))
             {
-                var rounded = (ulong)Math.Round(val);
+                var rounded = (ulong)Math.Max(0, Math.Round(val));
                 PointsEntry.Text = (rounded > cap ? cap : rounded).ToString();
             }
             else

@@ -18,6 +18,7 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
         private Func<string, Task> _onSelect;
         private bool _isLoading;
         private int _page = 1;
+        private string _searchedName, _searchedPhone;
         ObservableCollection<CustomerModel> _customers = new ObservableCollection<CustomerModel>();
         public CustomerSearchPage(Func<string, Task> onSelect)
         {
@@ -44,7 +45,10 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
                 // A new search restarts paging from the first page.
                 _page = 1;
                 _isLoading = true;
-                var response = await CustomerServices.SearchCustomers(NameEntry.Text, PhoneEntry.Text.StripNonNumbers(), _page);
+                // Later pages are asked for with these, not with what the entries hold by then.
+                _searchedName = NameEntry.Text;
+                _searchedPhone = PhoneEntry.Text.StripNonNumbers();
+                var response = await CustomerServices.SearchCustomers(_searchedName, _searchedPhone, _page);
                 if (response.Code == 0)
                 {
                     // The list is cleared only after a successful response, so a failed search
@@ -127,16 +131,18 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
             //end of list reached
             if ((e.Item as CustomerModel).Id == _customers.Last().Id)
             {
-                // The page number moves forward before the request, and new rows are appended so
-                // earlier pages stay in the list.
+                // The page number moves forward before the request (and back if it fails), and new
+                // rows are appended so earlier pages stay in the list.
                 _page++;
                 _isLoading = true;
-                var response = await CustomerServices.SearchCustomers(NameEntry.Text, PhoneEntry.Text.StripNonNumbers(), _page);
+                var response = await CustomerServices.SearchCustomers(_searchedName, _searchedPhone, _page);
                 if (response.Code == 0)
                 {
                     foreach (var c in response.Content)
                         _customers.Add(c);
                 }
+                else
+                    _page--;
                 _isLoading = false;
             }
         }

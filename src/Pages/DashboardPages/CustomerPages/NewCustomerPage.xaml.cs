@@ -262,7 +262,7 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
             // anything above 1,000,000,000,000 is set to that cap.
             if (double.TryParse(PointsEntry.Text, out var val))
             {
-                var rounded = (ulong)Math.Round(val);
+                var rounded = (ulong)Math.Max(0, Math.Round(val));
                 if (rounded > 1000000000000ul)
                 {
                     PointsEntry.Text = 1000000000000ul.ToString();

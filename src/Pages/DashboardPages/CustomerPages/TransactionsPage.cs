@@ -63,6 +63,8 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages {
                 }
                 TransactionsListView.EndRefresh();
             } catch {
+                _isLoading = false;
+                TransactionsListView.EndRefresh();
                 await PopupNavigation.Instance.PushAsync(new MessagePopup() {
                     Header = Utility.Translate("AnErrorOccured"),
                     Message = Utility.Translate("TechnicalProblemOccured")
@@ -98,6 +100,9 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages {
                     foreach (var transaction in response.Content) {
                         _transactions.Add(transaction);
                     }
+                } else {
+                    // A failed page is asked for again the next time the list end is reached.
+                    _page--;
                 }
                 _isLoading = false;
             }

@@ -211,7 +211,7 @@ namespace CalvaLio.Pages.DashboardPages.ProgramPages
 				// Setting Text here raises TextChanged again. Each branch writes an
 				// already-normalized value, so the second pass leaves it unchanged. For example,
 				// "7.6" becomes "8", "0" becomes empty, and anything above one trillion is capped.
-				ulong roundedResults = (ulong)(Math.Round(results));
+				ulong roundedResults = (ulong)Math.Max(0, Math.Round(results));
 				if (results == 0)
 				{
 					CostEntry.Text = string.Empty;

@@ -81,14 +81,14 @@ namespace CalvaLio.Pages.DashboardPages.SmsPages {
         
         private async global::System.Threading.Tasks.Task Update(bool isSet) {
             _isBusy = true;
-            global::Xamarin.Forms.Application.Current.Properties["PhoneFormatExample"] = this._selectedCountry.PhoneFormatExample;
-            await ((global::Xamarin.Forms.Application)(global::Xamarin.Forms.Application.Current)).SavePropertiesAsync();
-            global::Xamarin.Forms.MessagingCenter.Send("app", "PhoneMaskUpdated");
             global::System.Collections.Generic.Dictionary<string, string> props = new global::System.Collections.Generic.Dictionary<string, string>();
             props.Add("countryCode", this._selectedCountry.PhoneCode);
             props.Add("countryIsoCode", this._selectedCountry.IsoCode);
             CalvaLio.Models.ServiceResponse apiResult = await CalvaLio.Services.CompanyServices.Update(props);
             if ((apiResult.Code == 0)) {
+                global::Xamarin.Forms.Application.Current.Properties["PhoneFormatExample"] = this._selectedCountry.PhoneFormatExample;
+                await ((global::Xamarin.Forms.Application)(global::Xamarin.Forms.Application.Current)).SavePropertiesAsync();
+                global::Xamarin.Forms.MessagingCenter.Send("app", "PhoneMaskUpdated");
                 if (isSet) {
                     App.CountryIsoCode = this._selectedCountry.IsoCode;
                 }

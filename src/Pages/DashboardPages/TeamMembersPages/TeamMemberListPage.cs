@@ -120,7 +120,7 @@ namespace CalvaLio.Pages.DashboardPages.TeamMembersPages
             //Hit the bottom of the list
             if ((e.Item as SubuserModel).Id == _subusers.Last().Id)
             {
-                // The page number is advanced before the request, and it is not rolled back if the
+                // The page number is advanced before the request, and it is rolled back if the
                 // request fails.
                 _page++;
                 _isLoading = true;
@@ -132,6 +132,8 @@ namespace CalvaLio.Pages.DashboardPages.TeamMembersPages
                     foreach (SubuserModel s in receivedSubusers)
                         _subusers.Add(s);
                 }
+                else
+                    _page--;
 
                 _isLoading = false;
             }
