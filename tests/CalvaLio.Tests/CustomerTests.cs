@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -78,20 +77,11 @@ static class CustomerKit
 
     // Scrolls to the end while every request fails, as with no network, and waits for the page's
     // request to end.
-    public static async Task ScrollToEndOffline(Page page, ListView list)
+    public static Task ScrollToEndOffline(Page page, ListView list) => Offline(async () =>
     {
-        var proxy = HttpClient.DefaultProxy;
-        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
-        try
-        {
-            await ScrollToEnd(list);
-            await WaitFor(() => !(bool)page.GetType().GetField("_isLoading", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
-        }
-        finally
-        {
-            HttpClient.DefaultProxy = proxy;
-        }
-    }
+        await ScrollToEnd(list);
+        await WaitFor(() => !(bool)page.GetType().GetField("_isLoading", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
+    });
 
     public static async Task TapPhone(ListView list, object row) =>
         await Tap(await Ui(() => Tree(((ViewCell)CellOf(list, row)).View).OfType<Label>().First(l => l.GestureRecognizers.Count > 0)));

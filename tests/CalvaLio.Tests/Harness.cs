@@ -343,6 +343,24 @@ namespace CalvaLio.Tests
                 tap.SendTapped(view);
         });
 
+        /// <summary>
+        /// Runs work while every request goes through a proxy where nothing listens, as with no
+        /// network.
+        /// </summary>
+        public static async Task Offline(Func<Task> work)
+        {
+            var proxy = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
+            try
+            {
+                await work();
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
+            }
+        }
+
         public static Task TapRow(ListView list, object item) => Ui(() => list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null));
 
     }

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -185,18 +184,11 @@ namespace CalvaLio.Tests
         public async Task LogInThatGetsNoAnswerShowsTechnicalProblem()
         {
             var page = await OpenLogIn();
-            var proxy = HttpClient.DefaultProxy;
-            // Every request goes through a proxy where nothing listens, as with no network.
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
-            try
+            await Offline(async () =>
             {
                 await LogIn(page, Backend.NewEmail(), "Secret123");
                 await WaitFor(() => Shows(page, T("TechnicalProblemOccured")));
-            }
-            finally
-            {
-                HttpClient.DefaultProxy = proxy;
-            }
+            });
         }
 
         [Fact]
