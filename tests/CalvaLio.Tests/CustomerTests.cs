@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -80,7 +79,7 @@ static class CustomerKit
     public static Task ScrollToEndOffline(Page page, ListView list) => Offline(async () =>
     {
         await ScrollToEnd(list);
-        await WaitFor(() => !(bool)page.GetType().GetField("_isLoading", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
+        await WaitFor(() => !(bool)Get<object>(page, "_isLoading"));
     });
 
     public static async Task TapPhone(ListView list, object row) =>
