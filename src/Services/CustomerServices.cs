@@ -41,9 +41,9 @@ namespace CalvaLio.Services
 					});
 
 					var content = new StringContent(json, Encoding.UTF8, "application/json");
-					var patchResponse = await client.PostAsync(AddCustomerUri, content);
+					var postResponse = await client.PostAsync(AddCustomerUri, content);
 
-					string jsonResult = patchResponse.Content.ReadAsStringAsync().Result;
+					string jsonResult = postResponse.Content.ReadAsStringAsync().Result;
 
 					dynamic responseObject = JsonConvert.DeserializeObject(jsonResult);
 
@@ -72,8 +72,8 @@ namespace CalvaLio.Services
 				{
 		
 					// The phone is escaped for the query, so a leading '+' stays a plus.
-					var AddCustomerUri = new Uri($"{Constants.ServerRoot}/customer?phone=" + Uri.EscapeDataString(phone));
-					var getResponse = await client.GetAsync(AddCustomerUri);
+					var GetCustomerUri = new Uri($"{Constants.ServerRoot}/customer?phone=" + Uri.EscapeDataString(phone));
+					var getResponse = await client.GetAsync(GetCustomerUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 
 					dynamic responseObject = JsonConvert.DeserializeObject(jsonResult);
@@ -243,8 +243,8 @@ namespace CalvaLio.Services
 				{
 		
 					// The name and phone are escaped for the query.
-					var GetCustomersUri = new Uri($"{Constants.ServerRoot}/customers/search?name={Uri.EscapeDataString(name ?? "")}&phone={Uri.EscapeDataString(phone)}&page={page}");
-					var getResponse = await client.GetAsync(GetCustomersUri);
+					var SearchCustomersUri = new Uri($"{Constants.ServerRoot}/customers/search?name={Uri.EscapeDataString(name ?? "")}&phone={Uri.EscapeDataString(phone)}&page={page}");
+					var getResponse = await client.GetAsync(SearchCustomersUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 
 					dynamic responseObject = JsonConvert.DeserializeObject(jsonResult);
@@ -300,8 +300,8 @@ namespace CalvaLio.Services
 	
 					// The service builds and sends the spreadsheet e-mail itself, so only the
 					// result code comes back.
-					var chargesUri = new Uri($"{Constants.ServerRoot}/emailCustomerCsv");
-					var getResponse = await client.GetAsync(chargesUri);
+					var EmailCustomerCsvUri = new Uri($"{Constants.ServerRoot}/emailCustomerCsv");
+					var getResponse = await client.GetAsync(EmailCustomerCsvUri);
 					string jsonResult = getResponse.Content.ReadAsStringAsync().Result;
 
 					dynamic responseObject = JsonConvert.DeserializeObject(jsonResult);

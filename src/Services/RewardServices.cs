@@ -68,14 +68,14 @@ namespace CalvaLio.Services
                       
                         foreach (var reward in jsonObject.rewards)
                         {
-                           RewardModel q = new RewardModel()
+                           RewardModel rewardModel = new RewardModel()
                             {
                                 Id = reward.id,
                                 Cost = reward.cost,
                                 Description = reward.description,
                             };
 
-                            App.Rewards.Add(q);
+                            App.Rewards.Add(rewardModel);
                         }
                     }
                 }

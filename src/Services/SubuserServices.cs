@@ -65,13 +65,13 @@ namespace CalvaLio.Services
                     {
                         // Each field is converted from the dynamic JSON value at runtime; a type
                         // mismatch throws and discards the page.
-                        var content = new SubuserModel
+                        var subuserModel = new SubuserModel
                         {
                             Id = subuser.id,
                             Name = subuser.name,
                             Username = subuser.username
                         };
-                        subusers.Add(content);
+                        subusers.Add(subuserModel);
                     }
                     response.Content = subusers;
                 }

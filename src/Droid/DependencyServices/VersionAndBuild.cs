@@ -16,10 +16,10 @@ namespace CalvaLio.Droid.DependencyServices
 
         public VersionAndBuild()
         {
-            var c = Android.App.Application.Context;
+            var context = Android.App.Application.Context;
             // Flags value 0 requests only the basic package fields, which already include version
             // name and code.
-            _appInfo = c.PackageManager.GetPackageInfo(c.PackageName, 0);
+            _appInfo = context.PackageManager.GetPackageInfo(context.PackageName, 0);
         }
 
         public string GetVersionNumber()

@@ -78,10 +78,10 @@ namespace CalvaLio.Pages.DashboardPages
 
             ListViewMenu.ItemSelected += async (sender, e) =>
             {
-                var id = (HomeMenuItem)e.SelectedItem;
+                var item = (HomeMenuItem)e.SelectedItem;
                 // Log out is not a page: it opens a confirmation popup and never becomes the
                 // highlighted item.
-                if (id.Id == MenuItemType.LogOut)
+                if (item.Id == MenuItemType.LogOut)
                 {
                     await PopupNavigation.Instance.PushAsync(new ConfirmationPopup(async () =>
                     {
@@ -108,14 +108,14 @@ namespace CalvaLio.Pages.DashboardPages
                 if (_lastSelectedItem != null)
                     _lastSelectedItem.SelectedColor = Color.Transparent;
 
-                id.SelectedColor = (Color)Application.Current.Resources["Gray"];
+                item.SelectedColor = (Color)Application.Current.Resources["Gray"];
 
 
-                _lastSelectedItem = id;
+                _lastSelectedItem = item;
 
 
 
-                await RootPage.NavigateFromMenu(id.Id);
+                await RootPage.NavigateFromMenu(item.Id);
             };
 
 

@@ -29,23 +29,23 @@ namespace CalvaLio.Pages.WelcomePages
 
         private async void SignUp_clicked(object sender, EventArgs e)
         {
-            var senderer = sender as Button;
-            senderer.ShowBusy();
+            var button = sender as Button;
+            button.ShowBusy();
 
             await Navigation.PushAsync(new SignUpPage());
 
             // Busy state clears only once the push completes.
-            senderer.HideBusy();
+            button.HideBusy();
         }
 
         private async void LogIn_Clicked(object sender, EventArgs e)
         {
-            var senderer = sender as Button;
-            senderer.ShowBusy();
+            var button = sender as Button;
+            button.ShowBusy();
 
             await Navigation.PushAsync(new LogInPage());
 
-            senderer.HideBusy();
+            button.HideBusy();
         }
 
         private async void AnimatingView_OnFinishedAnimation(object sender, EventArgs e)

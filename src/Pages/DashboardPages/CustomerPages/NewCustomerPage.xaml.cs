@@ -278,9 +278,9 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
                 // handlers always get digits.
                 PointsEntry.Text = "0";
             }
-            ulong.TryParse(PointsEntry.Text, out var intOut);
+            ulong.TryParse(PointsEntry.Text, out var points);
             // At zero the minus button is greyed out and ignores taps.
-            if (intOut == 0)
+            if (points == 0)
             {
                 DecrementButton.TextColor = DecrementButton.BorderColor = (Color)Application.Current.Resources["LightGray"];
                 DecrementButton.InputTransparent = true;

@@ -230,10 +230,10 @@ namespace CalvaLio.Pages.DashboardPages.ProgramPages
 				CostEntry.Text = string.Empty;
 			}
 
-			_ = ulong.TryParse(CostEntry.Text, out ulong i);
+			_ = ulong.TryParse(CostEntry.Text, out ulong cost);
 			// At zero or empty, the decrement button is greyed out and made input-transparent, so
 			// it cannot be tapped.
-			if (i == 0)
+			if (cost == 0)
 			{
 				DecrementButton.TextColor = DecrementButton.BorderColor = (Color)Application.Current.Resources["LightGray"];
 				DecrementButton.InputTransparent = true;
