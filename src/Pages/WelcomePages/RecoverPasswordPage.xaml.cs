@@ -24,7 +24,7 @@ namespace CalvaLio.Pages.WelcomePages {
 		protected override async void OnAppearing ()
 		{
 			base.OnAppearing ();
-			if (Device.RuntimePlatform == "Android") {
+			if (Device.RuntimePlatform == Device.Android) {
 				await Task.Delay (150);
 			}
 			EmailEntry.Focus ();

@@ -25,7 +25,7 @@ namespace CalvaLio.Pages.WelcomePages
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 // On Android, focus waits briefly after the page appears.
                 await Task.Delay(150);

@@ -30,7 +30,7 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
                 await Task.Delay(150);
             NameEntry.Focus();
         }

@@ -49,7 +49,7 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 await Task.Delay(150);
             }
@@ -263,9 +263,9 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages
             if (double.TryParse(PointsEntry.Text, out var val))
             {
                 var rounded = (ulong)Math.Max(0, Math.Round(val));
-                if (rounded > 1000000000000ul)
+                if (rounded > Constants.MaxPoints)
                 {
-                    PointsEntry.Text = 1000000000000ul.ToString();
+                    PointsEntry.Text = Constants.MaxPoints.ToString();
                 }
                 else
                 {

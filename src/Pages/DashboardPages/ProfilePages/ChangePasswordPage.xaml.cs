@@ -25,7 +25,7 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages {
             // first, while other platforms focus at once.
             if (Step2Container.IsVisible) {
 
-                if (Device.RuntimePlatform == "Android") {
+                if (Device.RuntimePlatform == Device.Android) {
                     await Task.Delay(150);
                 }
 
@@ -45,7 +45,7 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages {
                 Step1Container.IsVisible = false;
                 Step2Container.IsVisible = true;
 
-                if (Device.RuntimePlatform == "Android") {
+                if (Device.RuntimePlatform == Device.Android) {
                     await Task.Delay(150);
                 }
 

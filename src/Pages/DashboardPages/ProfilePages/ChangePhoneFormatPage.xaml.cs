@@ -30,7 +30,7 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages
         {
             base.OnAppearing();
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 // delay enabled so focus won't bug out on Android, somehow
                 await Task.Delay(150);

@@ -236,7 +236,7 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages
                 DeleteButton.IsVisible = true;
             }
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 await Task.Delay(150);
             }

@@ -216,9 +216,9 @@ namespace CalvaLio.Pages.DashboardPages.ProgramPages
 				{
 					CostEntry.Text = string.Empty;
 				}
-				else if (roundedResults > 1000000000000)
+				else if (roundedResults > Constants.MaxPoints)
 				{
-					CostEntry.Text = "1000000000000";
+					CostEntry.Text = Constants.MaxPoints.ToString();
 				}
 				else
 				{
