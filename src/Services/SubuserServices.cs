@@ -49,7 +49,7 @@ namespace CalvaLio.Services
                 using var authorizedHttpClient = new AuthorizedHttpClient();             
 
                 // Page is sent as given; zero or negative values are not checked here.
-                var url = $"{Constants.ServerRoot}/subusers{"?page=" + page}";
+                var url = $"{Constants.ServerRoot}/subusers?page={page}";
 
                 var result = await authorizedHttpClient.GetAsync(new Uri(url));
                 dynamic resultContent = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);

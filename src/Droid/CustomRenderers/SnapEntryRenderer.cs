@@ -48,7 +48,7 @@ namespace CalvaLio.Droid.CustomRenderers
                 return;
             }
 
-            ((Android.Views.View)Control).SetPadding(8,22, 8, 25);
+            Control.SetPadding(8,22, 8, 25);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace CalvaLio.Droid.CustomRenderers
         protected override void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
         {
             base.OnFocusChangeRequested(sender, e);
-            ((EditText)Control).SetSelection(((EditText)Control).Text.Length);
+            Control.SetSelection(Control.Text.Length);
         }
     }
 }

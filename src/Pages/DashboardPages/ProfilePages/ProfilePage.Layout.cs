@@ -371,7 +371,7 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages
         static string Translate(string key)
         {
             // A null service provider is passed to the translate extension.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

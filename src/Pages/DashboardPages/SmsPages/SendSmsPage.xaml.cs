@@ -6,10 +6,6 @@ using System.ComponentModel;
 using CalvaLio.Models;
 using CalvaLio.Extensions;
 					namespace CalvaLio.Pages.DashboardPages.SmsPages {
-					using System;
-					using Xamarin.Forms;
-					using Xamarin.Forms.Xaml;
-					
 					
 					public partial class SendSmsPage : ContentPage {
 						private const int _characterLimit = 135;
@@ -53,7 +49,7 @@ using CalvaLio.Extensions;
 									await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new Controls.EntryPopup(async(password) => {
 										ServiceResponse serviceData = await Services.SmsServices.SendMessage(SendSmsEntry.Text, password);
 										if(serviceData.Code == 0) {
-											if((Navigation.NavigationStack).Contains(this)) {
+											if(Navigation.NavigationStack.Contains(this)) {
 												Navigation.RemovePage(this);
 											}
 											

@@ -90,9 +90,7 @@ namespace CalvaLio.Pages.DashboardPages.SmsPages
                 if (country != null)
                 {
                     CountryMetaContainer.IsVisible = true;
-                    // The source is cast to ImageSource, so a country whose ImageSource is not
-                    // that type throws here.
-                    FlagImage.Source = (ImageSource)country.ImageSource;
+                    FlagImage.Source = country.ImageSource;
                     CountryCodeLabel.Text = country.PhoneCode;
                     CountryNameLabel.Text = country.Name;
                     CountryNameLabel.TextColor = Color.Black;

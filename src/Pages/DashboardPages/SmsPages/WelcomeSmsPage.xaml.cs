@@ -158,7 +158,7 @@ namespace CalvaLio.Pages.DashboardPages.SmsPages
                     // A blank text gets its own confirmation message; otherwise the text replaces
                     // the placeholder in the translated message.
                     Header = "WelcomeTextMessage".Translate(),
-                    Message = WelcomeSmsEntry.Text.Length > 0 ? "VerifyWelcomeTextMessage".Translate().Replace("<WelcomeTextMessage>", $"{ WelcomeSmsEntry.Text }") : "VerifyBlankWelcomeTextMessage".Translate(),
+                    Message = WelcomeSmsEntry.Text.Length > 0 ? "VerifyWelcomeTextMessage".Translate().Replace("<WelcomeTextMessage>", WelcomeSmsEntry.Text) : "VerifyBlankWelcomeTextMessage".Translate(),
                     SubmitButtonText = "Continue".Translate()
                 });
             }

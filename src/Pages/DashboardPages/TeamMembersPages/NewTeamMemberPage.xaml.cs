@@ -49,7 +49,7 @@ namespace CalvaLio.Pages.DashboardPages.TeamMembersPages {
 			// Hide any earlier message first, so a form that passes shows no stale error.
 			ToggleError();
 			if (string.IsNullOrWhiteSpace(UsernameEntry.Text) || string.IsNullOrWhiteSpace(NameEntry.Text) || string.IsNullOrWhiteSpace(CreatePasswordEntry.GetPassword())) {
-				ToggleError(Utility.Translate(("FieldCannotBeEmpty")));
+				ToggleError(Utility.Translate("FieldCannotBeEmpty"));
 				return false;
 			}
 			if (UsernameEntry.Text.Length < 3) {
