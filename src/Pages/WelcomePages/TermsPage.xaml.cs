@@ -1,11 +1,9 @@
-#pragma warning disable 1591
-
 using System.Linq;
 
 namespace CalvaLio.Pages.WelcomePages {
     
     
-    public partial class TermsPage : global::Xamarin.Forms.ContentPage {
+    public partial class TermsPage : Xamarin.Forms.ContentPage {
         
         public TermsPage() {
             this.InitializeComponent();
@@ -25,4 +23,3 @@ namespace CalvaLio.Pages.WelcomePages {
         }
     }
 }
-#pragma warning restore 1591

@@ -13,8 +13,8 @@ namespace CalvaLio.Pages.DashboardPages.CustomerPages {
     using Rg.Plugins.Popup.Services;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class TransactionsPage : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TransactionsPage : ContentPage {
         private Func<string, Task> _onSelect;
         private bool _isLoading;
         private int _page = 1;

@@ -9,8 +9,8 @@ namespace CalvaLio.Pages.DashboardPages.ProfilePages {
     using Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class ChangePasswordPage : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ChangePasswordPage : ContentPage {
         
         public ChangePasswordPage() {
             this.InitializeComponent();

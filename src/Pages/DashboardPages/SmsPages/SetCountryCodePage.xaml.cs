@@ -1,119 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
+using CalvaLio.Controls;
+using CalvaLio.CustomClasses;
+using CalvaLio.Models;
+using CalvaLio.Services;
+using Xamarin.Forms;
+
 namespace CalvaLio.Pages.DashboardPages.SmsPages {
     
     
-    public partial class SetCountryCodePage : global::Xamarin.Forms.ContentPage {
-        private global::CalvaLio.Models.CountryModel _selectedCountry;
+    public partial class SetCountryCodePage : ContentPage {
+        private CountryModel _selectedCountry;
         
         private bool _isBusy;
         
         private bool _isModal;
         
-        private global::CalvaLio.Models.CountryModel _defaultCountry = global::System.Linq.Enumerable.FirstOrDefault<global::CalvaLio.Models.CountryModel>(global::CalvaLio.Constants.Countries, ((global::System.Func<global::CalvaLio.Models.CountryModel, bool>)((c) => (c.IsoCode == global::System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName.ToLower()))));
+        private CountryModel _defaultCountry = Constants.Countries.FirstOrDefault(c => c.IsoCode == RegionInfo.CurrentRegion.TwoLetterISORegionName.ToLower());
         
         public SetCountryCodePage(bool isModal = false) {
             this.InitializeComponent();
             _isModal = isModal;
             if (_isModal) {
-                this.TitleViewLabel.Style = ((global::Xamarin.Forms.Style)(((global::Xamarin.Forms.Application)(global::Xamarin.Forms.Application.Current)).Resources["TitleViewLabel"]));
+                this.TitleViewLabel.Style = (Style)Application.Current.Resources["TitleViewLabel"];
             }
-            this.CountryListView.ItemsSource = global::CalvaLio.Constants.Countries;
-            if (!string.IsNullOrWhiteSpace(global::CalvaLio.App.CountryIsoCode)) {
-                _defaultCountry = global::System.Linq.Enumerable.FirstOrDefault<global::CalvaLio.Models.CountryModel>(global::CalvaLio.Constants.Countries, ((global::System.Func<global::CalvaLio.Models.CountryModel, bool>)((c) => (c.IsoCode == global::CalvaLio.App.CountryIsoCode))));
+            this.CountryListView.ItemsSource = Constants.Countries;
+            if (!string.IsNullOrWhiteSpace(App.CountryIsoCode)) {
+                _defaultCountry = Constants.Countries.FirstOrDefault(c => c.IsoCode == App.CountryIsoCode);
             }
             else {
-                if ((_defaultCountry == null)) {
-                    _defaultCountry = global::System.Linq.Enumerable.First<global::CalvaLio.Models.CountryModel>(global::CalvaLio.Constants.Countries);
+                if (_defaultCountry == null) {
+                    _defaultCountry = Constants.Countries.First();
                 }
             }
             CountryListView.SelectedItem = _defaultCountry;
-            CountryListView.ScrollTo(_defaultCountry, global::Xamarin.Forms.ScrollToPosition.MakeVisible, false);
+            CountryListView.ScrollTo(_defaultCountry, ScrollToPosition.MakeVisible, false);
         }
         
         protected override void OnDisappearing() {
             base.OnDisappearing();
-            global::System.Linq.Enumerable.All(global::CalvaLio.Constants.Countries, delegate (global::CalvaLio.Models.CountryModel c) {
+            foreach (CountryModel c in Constants.Countries) {
                 c.IsSelected = false;
-                return true;
-            });
+            }
         }
         
-        private void CountryListView_ItemSelected(object sender, global::Xamarin.Forms.SelectedItemChangedEventArgs e) {
-            global::System.Linq.Enumerable.All(global::CalvaLio.Constants.Countries, delegate (global::CalvaLio.Models.CountryModel c) {
+        private void CountryListView_ItemSelected(object sender, SelectedItemChangedEventArgs e) {
+            foreach (CountryModel c in Constants.Countries) {
                 c.IsSelected = false;
-                return true;
-            });
-            this._selectedCountry = e.SelectedItem as global::CalvaLio.Models.CountryModel;
+            }
+            this._selectedCountry = e.SelectedItem as CountryModel;
             this._selectedCountry.IsSelected = true;
         }
         
         private bool Validate() {
             ToggleError();
-            if ((_selectedCountry == null)) {
-                ToggleError(CalvaLio.CustomClasses.Utility.Translate("CountryMustBeSelected"));
+            if (_selectedCountry == null) {
+                ToggleError(Utility.Translate("CountryMustBeSelected"));
                 return false;
             }
             return true;
         }
         
-        private async void Save_Clicked(object sender, global::System.EventArgs e) {
-            if ((Validate() && !_isBusy)) {
-                this.SaveButton.Text = CalvaLio.CustomClasses.Utility.Translate("Busy");
+        private async void Save_Clicked(object sender, EventArgs e) {
+            if (Validate() && !_isBusy) {
+                this.SaveButton.Text = Utility.Translate("Busy");
                 await Update(true);
-                this.SaveButton.Text = CalvaLio.CustomClasses.Utility.Translate("Save");
+                this.SaveButton.Text = Utility.Translate("Save");
             }
         }
         
-        private async void CantFindCountry_Clicked(object sender, global::System.EventArgs e) {
-            await global::Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new global::CalvaLio.Controls.ConfirmationPopup(async () => {
-                this._selectedCountry = new global::CalvaLio.Models.CountryModel {
+        private async void CantFindCountry_Clicked(object sender, EventArgs e) {
+            await PopupNavigation.Instance.PushAsync(new ConfirmationPopup(async () => {
+                this._selectedCountry = new CountryModel {
                     PhoneCode = "0",
                     IsoCode = string.Empty,
                     PhoneFormatExample = _defaultCountry.PhoneFormatExample,
                 };
                 await Update(false);
             }) {
-                Header = CalvaLio.CustomClasses.Utility.Translate("CantFindCountry"),
-                Message = CalvaLio.CustomClasses.Utility.Translate("SmsNotEnabledWarning"),
-                SubmitButtonText = CalvaLio.CustomClasses.Utility.Translate("Confirm"),
-                SubmitButtonStyle = ((global::Xamarin.Forms.Style)(((global::Xamarin.Forms.Application)(global::Xamarin.Forms.Application.Current)).Resources["PrimaryButtonSmall"])),
+                Header = Utility.Translate("CantFindCountry"),
+                Message = Utility.Translate("SmsNotEnabledWarning"),
+                SubmitButtonText = Utility.Translate("Confirm"),
+                SubmitButtonStyle = (Style)Application.Current.Resources["PrimaryButtonSmall"],
             }, true);
         }
         
-        private async global::System.Threading.Tasks.Task Update(bool isSet) {
+        private async Task Update(bool isSet) {
             _isBusy = true;
-            global::System.Collections.Generic.Dictionary<string, string> props = new global::System.Collections.Generic.Dictionary<string, string>();
+            Dictionary<string, string> props = new Dictionary<string, string>();
             props.Add("countryCode", this._selectedCountry.PhoneCode);
             props.Add("countryIsoCode", this._selectedCountry.IsoCode);
-            CalvaLio.Models.ServiceResponse apiResult = await CalvaLio.Services.CompanyServices.Update(props);
-            if ((apiResult.Code == 0)) {
-                global::Xamarin.Forms.Application.Current.Properties["PhoneFormatExample"] = this._selectedCountry.PhoneFormatExample;
-                await ((global::Xamarin.Forms.Application)(global::Xamarin.Forms.Application.Current)).SavePropertiesAsync();
-                global::Xamarin.Forms.MessagingCenter.Send("app", "PhoneMaskUpdated");
+            ServiceResponse apiResult = await CompanyServices.Update(props);
+            if (apiResult.Code == 0) {
+                Application.Current.Properties["PhoneFormatExample"] = this._selectedCountry.PhoneFormatExample;
+                await Application.Current.SavePropertiesAsync();
+                MessagingCenter.Send("app", "PhoneMaskUpdated");
                 if (isSet) {
                     App.CountryIsoCode = this._selectedCountry.IsoCode;
                 }
                 else {
-                    global::CalvaLio.App.CountryIsoCode = null;
+                    App.CountryIsoCode = null;
                 }
-                global::Xamarin.Forms.Application.Current.Properties["IsSendWelcomeText"] = isSet;
-                await ((global::Xamarin.Forms.Application)(global::Xamarin.Forms.Application.Current)).SavePropertiesAsync();
-                global::Xamarin.Forms.MessagingCenter.Send("app", "CountryUpdated");
+                Application.Current.Properties["IsSendWelcomeText"] = isSet;
+                await Application.Current.SavePropertiesAsync();
+                MessagingCenter.Send("app", "CountryUpdated");
                 if (_isModal) {
-                    global::Xamarin.Forms.Page modalPage = global::System.Linq.Enumerable.LastOrDefault<global::Xamarin.Forms.Page>(this.Navigation.ModalStack);
-                    if ((!(modalPage == null) 
-                                && global::System.Linq.Enumerable.Contains<global::Xamarin.Forms.Page>(modalPage.Navigation.NavigationStack, this))) {
+                    Page modalPage = this.Navigation.ModalStack.LastOrDefault();
+                    if (modalPage != null && modalPage.Navigation.NavigationStack.Contains(this)) {
                         await Navigation.PopModalAsync();
                     }
                 }
                 else {
-                    if (global::System.Linq.Enumerable.Contains<global::Xamarin.Forms.Page>(this.Navigation.NavigationStack, this)) {
+                    if (this.Navigation.NavigationStack.Contains(this)) {
                         Navigation.RemovePage(this);
                     }
                 }
             }
             else {
-                await global::Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new global::CalvaLio.Controls.MessagePopup {
-                    Header = CalvaLio.CustomClasses.Utility.Translate("AnErrorOccured"),
+                await PopupNavigation.Instance.PushAsync(new MessagePopup {
+                    Header = Utility.Translate("AnErrorOccured"),
                     Message = apiResult.GetMessage(),
                 }, true);
             }
